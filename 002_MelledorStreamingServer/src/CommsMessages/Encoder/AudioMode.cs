@@ -1,0 +1,21 @@
+namespace Melledor.StreamingServer.CommsMessages.Encoder
+{    
+    /// <summary>
+    /// Codes 0 to 7 are AMR modes, 8 and up other codecs; append new codecs.
+    /// </summary>
+    public enum AudioMode : byte
+    {
+        AMR0 = 0,
+        AMR1 = 1,
+        AMR2 = 2,
+        AMR3 = 3,
+        AMR4 = 4,
+        AMR5 = 5,
+        AMR6 = 6,
+        AMR7 = 7,
+        ALAW = 8,
+        ULAW = 9,
+        OPUSMONO = 10,
+        OPUSSTEREO = 11
+    };
+}

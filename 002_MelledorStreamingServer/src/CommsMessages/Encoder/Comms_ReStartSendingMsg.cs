@@ -1,0 +1,24 @@
+namespace Melledor.StreamingServer.CommsMessages.Encoder
+{
+    // used if the server wishes to start sending data but without any session info
+    internal class Comms_ReStartSendingMsg : Comms_CommsMsg
+    {
+        public Comms_ReStartSendingMsg(byte[] data)
+            : base(data)
+        {
+        }
+
+        public Comms_ReStartSendingMsg()
+            : base(null)
+        {
+            // The message is only the id byte, with no session fields.
+            RawData = new byte[1];
+            RawData[0] = (byte)Comms_Id.RE_START_SENDINE;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Comms_ReStartSendingMsg");
+        }
+    }
+}

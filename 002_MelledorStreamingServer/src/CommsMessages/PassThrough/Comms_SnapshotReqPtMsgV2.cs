@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace Melledor.StreamingServer.CommsMessages.PassThrough
+{
+    /// <summary>
+    /// Snapshot Request Message V2.
+    /// This Message is the same as V1, but the stream name is part of the message as well,
+    /// so it is easier to determine which stream to pull a snapshot down.
+    /// </summary>
+    internal class Comms_SnapshotReqPtMsgV2 : Comms_PassthroughMsg, ISupportStreamName
+    {
+        public Comms_SnapshotReqPtMsgV2(System.Byte[] data)
+            : base(data)
+        {
+        }
+
+        public string StreamName { get; private set; }
+        
+        /// <summary>
+        /// Only the stream name is parsed; the reader ignores any bytes after it.
+        /// </summary>
+        protected override void ReadData()
+        {
+            BinaryReader reader = new BinaryReader(new MemoryStream(this.RawData, RAW_DATA_OFFSET_INTO_PASSTHROUGH_DATA, this.RawData.Length - RAW_DATA_OFFSET_INTO_PASSTHROUGH_DATA));
+
+            // Read name
+            int length = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+            this.StreamName = length > 0 ? Encoding.ASCII.GetString(reader.ReadBytes(length)) : string.Empty;
+        }
+
+        public override string ToString()
+        {
+            return "Comms_SnapshotReqPtMsgV2";
+        }
+    }
+}

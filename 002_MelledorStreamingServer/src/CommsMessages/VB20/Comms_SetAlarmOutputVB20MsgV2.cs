@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace Melledor.StreamingServer.CommsMessages.VB20
+{
+    /// <summary>
+    /// Alarm output message with a stream name ahead of the on and duration fields.
+    /// </summary>
+    internal class Comms_SetAlarmOutputVB20MsgV2 : Comms_VB20Msg, ISupportStreamName
+    {
+        public Comms_SetAlarmOutputVB20MsgV2(Byte[] data)
+            : base(data)
+        {
+        }
+
+        public String StreamName { get; private set; }
+        public Boolean On { get; private set; }
+        public UInt32 Seconds { get; private set; }
+
+        protected override void ReadData()
+        {
+            // Skip the 5-byte header.
+            BinaryReader br = new BinaryReader(new MemoryStream(RawData, 5, RawData.Length - 5));
+            Int32 stringLen = IPAddress.NetworkToHostOrder(br.ReadInt32());
+            StreamName = stringLen > 0 ? Encoding.ASCII.GetString(br.ReadBytes(stringLen)) : String.Empty;
+            // Only the value 1 means on.
+            On = br.ReadByte() == 1;
+            // The 24-bit big-endian duration is capped at 86400 seconds.
+            Seconds = Math.Min(86400, ((UInt32)br.ReadByte() << 16) | ((UInt32)br.ReadByte() << 8) | br.ReadByte());
+        }
+
+        public override string ToString()
+        {
+            return String.Format("Comms_SetAlarmOutputVB20MsgV2: ID={0} Stream={1} On={2} Seconds={3}", ID, StreamName, On, Seconds);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace Melledor.StreamingServer.CommsMessages.VB20
+{
+    class Comms_SetVideoRecordingVB20MsgV3 : Comms_VB20Msg, ISupportStreamName
+    {
+        #region Constructors
+
+        public Comms_SetVideoRecordingVB20MsgV3(byte[] data) : base(data) { }
+
+        #endregion
+
+        #region Public properties
+
+        public string StreamName { get; private set; }
+
+        public byte InputId { get; private set; }
+
+        public bool On { get; private set; }
+
+        #endregion
+
+        #region Public methods
+
+        protected override void ReadData()
+        {
+            // Layout: big-endian 32-bit name length, ASCII name, one input id byte, then the
+            // on/off byte.
+            var br = new BinaryReader(new MemoryStream(RawData, 5, RawData.Length - 5));
+            var streamLength = IPAddress.NetworkToHostOrder(br.ReadInt32());
+            // A length of zero or less yields an empty name.
+            StreamName = streamLength > 0 ? Encoding.ASCII.GetString(br.ReadBytes(streamLength)) : string.Empty;
+            // The input id comes before the switch, so the two reads must keep this order.
+            InputId = br.ReadByte();
+            On = br.ReadByte() == 1;
+        }
+
+        public override string ToString()
+        {
+            return $"{nameof(Comms_SetVideoRecordingVB20MsgV3)}: ID={ID}, Stream={StreamName}, {nameof(InputId)}={InputId}, {nameof(On)}={On}";
+        }
+
+        #endregion
+    }
+}
