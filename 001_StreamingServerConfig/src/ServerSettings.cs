@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Runtime.Serialization.Formatters.Binary;
+using Melledor.StreamingServer;
 using Melledor.StreamingServer.Comms.Common.VB20;
 
 namespace StreamingServerConfig

@@ -115,7 +115,9 @@ namespace Melledor.StreamingServer
       {
           Program.Trace(System.Diagnostics.TraceLevel.Error, "Failed to send notification mail : 0x{0:X}", e.Error.HResult);
       }
-      Globals.MyLock(_sendList,
+      // Mono clears the client's busy state only after this handler returns, so the next send
+      // starts from the thread pool.
+      System.Threading.ThreadPool.QueueUserWorkItem(state => Globals.MyLock(_sendList,
           "_sendList",
           () =>
           {
@@ -144,7 +146,7 @@ namespace Melledor.StreamingServer
               // builds a fresh client.
               smtpClient.SendCompleted -= smtpClient_SendCompleted;
               smtpClient = null;
-          });
+          }));
     }
 
     /// <summary>

@@ -648,5 +648,94 @@ namespace Melledor.StreamingServer
                 ClientDisconnected(playerConnection);
             }
         }
+
+        #region Added for PLAYER
+
+        /// <summary>
+        /// A stream's status for the control connections (Player, Manager, WebAdvancedControl,
+        /// WebQuery).
+        /// </summary>
+        public void SendMessageFromStream(Stream stream, Comms_CommsMsg msg)
+        {
+            SendMessageFromStream(stream, msg, false, true, false);
+        }
+
+        /// <summary>
+        /// As the two-argument overload; streamingConnections also sends it to the connections
+        /// watching the stream.
+        /// </summary>
+        public void SendMessageFromStream(Stream stream, Comms_CommsMsg msg, bool streamingConnections)
+        {
+            SendMessageFromStream(stream, msg, streamingConnections, true, false);
+        }
+
+        /// <summary>
+        /// A snapshot of every live connection.
+        /// </summary>
+        public List<PlayerConnection> GetPlayerConnections()
+        {
+            List<PlayerConnection> result = new List<PlayerConnection>();
+            Globals.MyLock(_objectLock, "_objectLock", new Action(delegate ()
+            {
+                foreach (Dictionary<Guid, PlayerConnection> playersDictionary in _playerConnections.Values)
+                {
+                    result.AddRange(playersDictionary.Values);
+                }
+            }));
+            return result;
+        }
+
+        #endregion Added for PLAYER
+
+        #region Added for CONTROLS
+
+        /// <summary>
+        /// Routes a player's VB20, pass-through, PTT, alert or stream pass-through message to the
+        /// stream it names (by name, then by GUID), or else to the stream the player watches. The
+        /// player's user must be allowed that stream.
+        /// </summary>
+        public void SendMessageToStream(PlayerConnection playerConnection, Comms_CommsMsg msg)
+        {
+            Comms_StreamPassthroughMsg streamPassthroughMsg = msg as Comms_StreamPassthroughMsg;
+            string streamName = null;
+
+            if (streamPassthroughMsg != null)
+            {
+                streamName = streamPassthroughMsg.StreamName;
+                msg = streamPassthroughMsg.PassThroughBytes == null ? null : ServerMsg.ClientCreate(streamPassthroughMsg.PassThroughBytes);
+            }
+            else if (msg is ISupportStreamName)
+            {
+                streamName = ((ISupportStreamName)msg).StreamName;
+            }
+
+            Stream stream = playerConnection.Stream;
+            if (!string.IsNullOrEmpty(streamName))
+            {
+                stream = ConfigManager.Instance().GetStreamFromName(streamName)
+                    ?? ConfigManager.Instance().GetStreams().FirstOrDefault(s => string.Compare(s.Guid, streamName, true) == 0);
+            }
+
+            User user = playerConnection.User;
+            if (msg == null || stream == null || user == null || !user.AuthenicateForStream(stream))
+            {
+                return;
+            }
+
+            if (msg is CommsMessages.PTT.Comms_PTTRequestMsg)
+            {
+                stream.PTTRequestReceived(playerConnection, ((CommsMessages.PTT.Comms_PTTRequestMsg)msg).Start);
+            }
+            else if (msg is CommsMessages.PTT.Comms_PTTDataMsg)
+            {
+                stream.PTTDataReceived(playerConnection, (CommsMessages.PTT.Comms_PTTDataMsg)msg);
+            }
+            else
+            {
+                stream.SendMessage(playerConnection, msg);
+            }
+        }
+
+        #endregion Added for CONTROLS
     }
 }

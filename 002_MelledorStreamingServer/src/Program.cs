@@ -59,7 +59,7 @@ namespace Melledor.StreamingServer
             {
                 // A service process has no console of its own, so one is allocated here for
                 // Console.WriteLine and Console.ReadLine to use.
-                AllocConsole();
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) AllocConsole();
                 StreamingServerService nullService = new StreamingServerService();
                 nullService.DebugOnStart(args);
                 Console.WriteLine("Press a key to stop debugging....");
@@ -91,7 +91,7 @@ namespace Melledor.StreamingServer
             {
                 if (_entryAssembly == null)
                 {
-                    _entryAssembly = Assembly.GetEntryAssembly();
+                    _entryAssembly = typeof(Program).Assembly;
                 }
                 return _entryAssembly;
             }
@@ -153,7 +153,7 @@ namespace Melledor.StreamingServer
 
         public static ClientLicences ClientLicences { get; set; }
         public static X509Certificate2 Certificate { get; private set; }
-        internal static ServerLicence ServerLicence { get; set; }
+        internal static ServerLicence ServerLicence { get; set; } = new ServerLicence();
 
         #endregion Data properties
 
@@ -172,8 +172,8 @@ namespace Melledor.StreamingServer
                 // Only load the certificate if the server is intending to make use of it - that is to say that if there is a value 
                 // present in the CertificateThumbprint that the server configuration has secure connections enabled.  If none is 
                 // supplied then the server is set for insecure connections only
-                if (Properties.Settings.Default.EncoderConnections != ConnectionSecurityEnum.Insecure ||
-                    Properties.Settings.Default.PlayerConnections != ConnectionSecurityEnum.Insecure)
+                if (Properties.Settings.Default.EncoderConnections != SocketType.Standard ||
+                    Properties.Settings.Default.PlayerConnections != SocketType.Standard)
                 {
                     X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                     // OpenExistingOnly makes Open fail if the LocalMachine "My" store does not

@@ -619,9 +619,9 @@ namespace Melledor.StreamingServer
                     return null;
                 }
 
-                // The date field and the first six characters of the time field are joined and
-                // parsed as yyMMddHHmmss. Fractional seconds are dropped by the Substring.
-                if (!DateTime.TryParseExact(string.Format("{0}{1}", sgrmc[9], sgrmc[1].Substring(0,6)), "yyMMddHHmmss", null, DateTimeStyles.AdjustToUniversal, out dateTime))
+                // The date field (NMEA ddmmyy) and the first six characters of the time field are
+                // joined and parsed as ddMMyyHHmmss. Fractional seconds are dropped by the Substring.
+                if (!DateTime.TryParseExact(string.Format("{0}{1}", sgrmc[9], sgrmc[1].Substring(0,6)), "ddMMyyHHmmss", null, DateTimeStyles.AdjustToUniversal, out dateTime))
                 {
                     return null;
                 }

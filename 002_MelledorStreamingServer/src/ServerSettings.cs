@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
-using static Melledor.Common.Enums;
 
 namespace Melledor.StreamingServer
 {

@@ -81,10 +81,10 @@ namespace Melledor.StreamingServer.Telnet
 							errorCode = 1;
 							// Creates a TcpListener to accept incoming IPv6 connections on port Port
 							_listenerV6 = new TcpListener(IPAddress.IPv6Any, Port);
-							// On Windows major version 6 and above, a single dual-mode IPv6 socket
+							// On Windows major version 6 and above, and on other systems, a single dual-mode IPv6 socket
 							// also takes IPv4, so no separate IPv4 listener is created.
-							if (Environment.OSVersion.Platform.ToString().ToLower().StartsWith("win") &&
-								Environment.OSVersion.Version.Major >= 6 &&
+							if ((!Environment.OSVersion.Platform.ToString().ToLower().StartsWith("win") ||
+								Environment.OSVersion.Version.Major >= 6) &&
 								Socket.OSSupportsIPv4)
 							{
 								// Sets the socket not to accept only IPv6 connections

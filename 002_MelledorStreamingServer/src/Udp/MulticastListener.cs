@@ -7,8 +7,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 
-using Melledor.StreamingServer.Common_and_Statemachine;
-
 namespace Melledor.StreamingServer.Udp
 {
     /// <summary>
@@ -41,7 +39,8 @@ namespace Melledor.StreamingServer.Udp
                 }
 
                 var iPProperties = networkInterface.GetIPProperties();
-                if (!iPProperties.MulticastAddresses.Any())
+                // Mono lists no multicast addresses on Linux, so the check only holds on Windows.
+                if (!iPProperties.MulticastAddresses.Any() && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     continue;
                 }
@@ -62,7 +61,7 @@ namespace Melledor.StreamingServer.Udp
 
                         // Address reuse lets several sockets, and other processes, share the
                         // multicast port.
-                        var socket = new Socket(this.MulticastEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp)
+                        var socket = new Socket(this.MulticastEndPoint.AddressFamily, System.Net.Sockets.SocketType.Dgram, ProtocolType.Udp)
                         {
                             ExclusiveAddressUse = false
                         };
@@ -71,9 +70,9 @@ namespace Melledor.StreamingServer.Udp
 
                         var socketState = new SocketState(socket);
 
-                        var ipEndPoint = new IPEndPoint(iPAddress, this.MulticastEndPoint.Port);
                         // Binding to the interface address rather than Any ties each socket to one
-                        // interface.
+                        // interface on Windows; Linux delivers no group datagrams to such a socket.
+                        var ipEndPoint = new IPEndPoint(Environment.OSVersion.Platform == PlatformID.Win32NT ? iPAddress : this.GetIPAddressAny(iPAddress.AddressFamily), this.MulticastEndPoint.Port);
                         socketState.Socket.Bind(ipEndPoint);
                         Program.Trace(TraceLevel.Info, "{0} = {1}", networkInterface.Name, socketState.Socket.LocalEndPoint );
 

@@ -291,6 +291,8 @@ namespace Melledor.StreamingServer.V264
                     // ServerRecording acts as setting false and stops any current recording.
                     if (!Program.ServerLicence.ServerRecording)
                     {
+                        if (value)
+                            Program.Trace(TraceLevel.Warning, "E#({0}) Recording stays off: the server licence does not allow server recording", Name);
                         value = false;
                     }
 

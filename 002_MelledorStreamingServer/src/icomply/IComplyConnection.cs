@@ -428,7 +428,7 @@ namespace Melledor.StreamingServer.icomply
                                         {
                                             if (stream.EnableOutputs)
                                             {
-                                                SendEncoderStatus(stream.Name, stream.StreamState == Melledor.Common.StreamState.Connected);
+                                                SendEncoderStatus(stream.Name, stream.StreamState == StreamState.Connected);
                                             }
                                         }
                                     });
@@ -741,13 +741,13 @@ namespace Melledor.StreamingServer.icomply
             {
                 if ((ipaddress.AddressFamily.Equals(AddressFamily.InterNetworkV6)) && (Socket.OSSupportsIPv6))
                 {
-                    socket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+                    socket = new Socket(AddressFamily.InterNetworkV6, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
                     socket.NoDelay = Settings.Default.NoDelay;
                     socket.Connect(new IPEndPoint(ipaddress, port));
                 }
                 else if ((ipaddress.AddressFamily.Equals(AddressFamily.InterNetwork)) && (Socket.OSSupportsIPv4))
                 {
-                    socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    socket = new Socket(AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
                     socket.NoDelay = Settings.Default.NoDelay;
                     socket.Connect(new IPEndPoint(ipaddress, port));
                 }

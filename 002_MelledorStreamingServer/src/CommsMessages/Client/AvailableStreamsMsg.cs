@@ -29,7 +29,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.AvailableStreams);
+            bw.Write((byte)ClientMsgType.AVAILABLE_STREAMS_MSG);
             int extra = 0;
 
             if (Streams.Count > 255)

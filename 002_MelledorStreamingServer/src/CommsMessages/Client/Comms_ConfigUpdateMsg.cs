@@ -12,7 +12,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
             Xml = xml;
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.ConfigUpdate);
+            bw.Write((byte)ClientMsgType.CONFIG_UPDATE_MSG);
             if (string.IsNullOrEmpty(xml)) {
                 bw.Write(IPAddress.HostToNetworkOrder(0));
             } else {

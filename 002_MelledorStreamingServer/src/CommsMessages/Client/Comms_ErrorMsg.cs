@@ -14,7 +14,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.Error);
+            bw.Write((byte)ClientMsgType.ERROR_MSG);
             bw.Write(IPAddress.HostToNetworkOrder((int)ErrorCode));
             bw.Write(IPAddress.HostToNetworkOrder(Msg.Length));
             bw.Write(Encoding.ASCII.GetBytes(Msg));

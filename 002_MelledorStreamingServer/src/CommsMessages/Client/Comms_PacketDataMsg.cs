@@ -17,7 +17,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.PacketData);
+            bw.Write((byte)ClientMsgType.PACKET_DATA_MSG);
             bw.Write(StreamId);
             bw.Write(IPAddress.HostToNetworkOrder((int)TimeStamp));
             bw.Write(IPAddress.HostToNetworkOrder(Data.Length));

@@ -30,7 +30,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.Permissions);
+            bw.Write((byte)ClientMsgType.PERMISSIONS_MSG);
             bw.Write(PTZ);
             bw.Write(Input);
             bw.Write(Profile);

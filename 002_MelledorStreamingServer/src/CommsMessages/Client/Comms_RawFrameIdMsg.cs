@@ -15,7 +15,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.RawFrameId);
+            bw.Write((byte)ClientMsgType.RAW_FRAMEID_MSG);
             bw.Write(StreamId);
             bw.Write(IPAddress.HostToNetworkOrder((int)TimeStamp));
             bw.Write(IPAddress.HostToNetworkOrder(FrameId));

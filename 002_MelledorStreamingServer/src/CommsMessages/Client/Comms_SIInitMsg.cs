@@ -14,7 +14,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.SIInit);
+            bw.Write((byte)ClientMsgType.SI_INIT_MSG);
             bw.Write((byte)InitData.Length);
             foreach (var data in InitData) {
                 bw.Write(IPAddress.HostToNetworkOrder(data.Length));

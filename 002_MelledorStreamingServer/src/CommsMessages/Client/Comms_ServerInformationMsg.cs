@@ -11,7 +11,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
         {
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.ServerInformation);
+            bw.Write((byte)ClientMsgType.SERVER_INFO_MSG);
 
             bw.Write((byte)serverVersion.Major);
             bw.Write((byte)serverVersion.Minor);

@@ -6,7 +6,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
         public Comms_StartStreamingMsg() : base(null)
         {
             RawData = new byte[1];
-            RawData[0] = (byte)Comms_MsgTypes.StartStreaming;
+            RawData[0] = (byte)ClientMsgType.START_STREAMING_MSG;
         }
 
         public override string ToString()

@@ -6,7 +6,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
         public Comms_StopStreamingMsg() : base(null)
         {
             RawData = new byte[1];
-            RawData[0] = (byte)Comms_MsgTypes.StopStreaming;
+            RawData[0] = (byte)ClientMsgType.STOP_STREAMING_MSG;
         }
 
         public override string ToString()

@@ -6,7 +6,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
         public Comms_StreamsDescribeMsg() : base(null)
         {
             RawData = new byte[1];
-            RawData[0] = (byte)Comms_MsgTypes.StreamsDescribe;
+            RawData[0] = (byte)ClientMsgType.STREAMS_DESCRIBE_MSG;
         }
 
         public override string ToString()

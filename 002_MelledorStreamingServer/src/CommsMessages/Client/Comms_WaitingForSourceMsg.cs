@@ -7,7 +7,7 @@ namespace Melledor.StreamingServer.CommsMessages.Client
             : base(null)
         {
             RawData = new byte[1];
-            RawData[0] = (byte)Comms_MsgTypes.WaitingForSource;
+            RawData[0] = (byte)ClientMsgType.WAITING_FOR_SOURCE_MSG;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.LICENCE_INFO);
+            w.Write((byte)EncoderMsgType.ENCODER_PERMISSION_MSG);
             // Only bit 0 is defined, so the flags byte is either 0 or 1.
             int flags = (_isLUILicenced ? LUI_LICENCED_MASK : 0);
             w.Write((byte)flags);

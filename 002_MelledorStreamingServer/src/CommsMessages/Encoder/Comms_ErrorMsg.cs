@@ -17,7 +17,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.ERROR_MSG);
+            w.Write((byte)EncoderMsgType.ERROR_MSG);
             // The code is written as a big-endian 32-bit int after the id byte, 5 bytes in all.
             w.Write(IPAddress.HostToNetworkOrder((int)errorCode));
 

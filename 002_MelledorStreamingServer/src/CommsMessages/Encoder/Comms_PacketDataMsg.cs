@@ -26,7 +26,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.VIDEO_DATA);
+            w.Write((byte)EncoderMsgType.PACKET_DATA_MSG);
             w.Write(streamId);
             // The uint is cast to int only to reuse the byte swap, so the bit pattern is kept
             // unchanged.

@@ -13,7 +13,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
         {
             // The message is only the id byte, with no session fields.
             RawData = new byte[1];
-            RawData[0] = (byte)Comms_Id.RE_START_SENDINE;
+            RawData[0] = (byte)EncoderMsgType.RESTART_SENDING_MSG;
         }
 
         public override string ToString()

@@ -24,7 +24,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.REQUEST_SI_INIT);
+            w.Write((byte)EncoderMsgType.SI_REQUEST_MSG);
 
             RawData = ms.ToArray();
         }

@@ -19,7 +19,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.START_SENDINE);
+            w.Write((byte)EncoderMsgType.START_SENDING_MSG);
 
             RawData = ms.ToArray();
         }

@@ -18,7 +18,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.STATUS_REPORT);
+            w.Write((byte)EncoderMsgType.STATUS_REPORT_MSG);
             // The timestamp is stored as a big-endian int right after the id byte, 5 bytes in all.
             w.Write(IPAddress.HostToNetworkOrder((int)lastRecvTimestamp));
 

@@ -18,7 +18,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.STOP_SENDINE);
+            w.Write((byte)EncoderMsgType.STOP_SENDING_MSG);
 
             RawData = ms.ToArray();
         }

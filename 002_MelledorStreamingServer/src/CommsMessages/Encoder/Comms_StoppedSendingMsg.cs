@@ -18,7 +18,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
 
-            w.Write((byte)Comms_Id.STOPPED_SENDINE);
+            w.Write((byte)EncoderMsgType.STOPPED_SENDING_MSG);
 
             RawData = ms.ToArray();
         }

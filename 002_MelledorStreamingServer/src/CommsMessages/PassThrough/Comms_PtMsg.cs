@@ -68,8 +68,8 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 
-			w.Write((byte)CommsMsgId.PASSTHROUGH_MSG);
-			w.Write((byte)PassthroughMsgId.ConnectionIdMsg);
+			w.Write((byte)CommsMsgType.PASS_THROUGH_V2_MSG);
+			w.Write((byte)PassthroughType.CCUID);
 			w.Write((byte)MESSAGE_VERSION);
 
 			if (String.IsNullOrEmpty(streamName))

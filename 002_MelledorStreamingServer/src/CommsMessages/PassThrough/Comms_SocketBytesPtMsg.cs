@@ -26,8 +26,8 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 
-			w.Write((byte)CommsMsgId.PASSTHROUGH_MSG);
-			w.Write((byte)PassthroughMsgId.SocketBytesMsg);
+			w.Write((byte)CommsMsgType.PASS_THROUGH_V2_MSG);
+			w.Write((byte)PassthroughType.SocketBytes);
 			w.Write(MESSAGE_VERSION);
 
 			w.Write(bytes.ToArray());
@@ -84,8 +84,8 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 
-			w.Write((byte)CommsMsgId.PASSTHROUGH_MSG);
-			w.Write((byte)PassthroughMsgId.SocketBytesMsg);
+			w.Write((byte)CommsMsgType.PASS_THROUGH_V2_MSG);
+			w.Write((byte)PassthroughType.SocketBytes);
 			w.Write(MESSAGE_VERSION);
 
 			w.Write(bytes.ToArray());

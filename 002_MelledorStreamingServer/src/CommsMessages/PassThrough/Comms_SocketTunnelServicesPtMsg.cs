@@ -87,8 +87,8 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 
-			w.Write((byte)CommsMsgId.PASSTHROUGH_MSG);
-			w.Write((byte)PassthroughMsgId.SocketTunnelServicesMsg);
+			w.Write((byte)CommsMsgType.PASS_THROUGH_V2_MSG);
+			w.Write((byte)PassthroughType.SocketTunnelServices);
 			w.Write(MESSAGE_VERSION);
 
 			if (String.IsNullOrEmpty(streamName))
@@ -239,8 +239,8 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 
-			w.Write((byte)CommsMsgId.PASSTHROUGH_MSG);
-			w.Write((byte)PassthroughMsgId.SocketTunnelServicesMsg);
+			w.Write((byte)CommsMsgType.PASS_THROUGH_V2_MSG);
+			w.Write((byte)PassthroughType.SocketTunnelServices);
 			w.Write(MESSAGE_VERSION);
 
 			if (String.IsNullOrEmpty(streamName))

@@ -22,7 +22,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)0x32);
-            writer.Write((byte)VB20MsgTypes.AudioOutFileListingRes);
+            writer.Write((byte)VB20Type.AudioOutFileListing);
             writer.Write((byte)MESSAGE_VERSION);
             // The header holds the fixed lead byte, the message type, the version and this
             // two-byte ID, so the body starts at offset 5.

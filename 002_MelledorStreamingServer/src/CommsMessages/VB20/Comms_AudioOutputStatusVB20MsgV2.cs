@@ -22,7 +22,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)0x32);
-            writer.Write((byte)VB20MsgTypes.AudioOutputStatusV2);
+            writer.Write((byte)VB20Type.AudioOutputStatus);
             writer.Write((byte)MESSAGE_VERSION);
             // The ID is put into network order through a short, so 0x0102 goes out as the bytes 01
             // 02.

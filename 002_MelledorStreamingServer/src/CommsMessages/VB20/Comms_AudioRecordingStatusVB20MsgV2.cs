@@ -22,7 +22,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)50);
-            writer.Write((byte)VB20MsgTypes.AudioRecordingStatusV2);
+            writer.Write((byte)VB20Type.AudioRecordingStatus);
             writer.Write((byte)MESSAGE_VERSION);
             // The ID is written big-endian, matching the other V2 builders.
             writer.Write((ushort)IPAddress.HostToNetworkOrder((short)id));

@@ -20,7 +20,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)0x32);
-            writer.Write((byte)VB20MsgTypes.CancelDataDownloadV1);
+            writer.Write((byte)VB20Type.CancelDownload);
             writer.Write(MESSAGE_VERSION);
             // This ID is written in host byte order, unlike the V2 builders, which convert it to
             // network order first.

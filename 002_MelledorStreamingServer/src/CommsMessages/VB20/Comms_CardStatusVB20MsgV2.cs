@@ -31,7 +31,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)50);
-            writer.Write((byte)VB20MsgTypes.CardStatusV2);
+            writer.Write((byte)VB20Type.CardStatus);
             writer.Write((byte)MESSAGE_VERSION);
             // The ID goes into network byte order through a short cast, so values above 32767
             // still come out as two bytes.

@@ -20,7 +20,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)0x32);
-            writer.Write((byte)VB20MsgTypes.DataFileCountReqV1);
+            writer.Write((byte)VB20Type.DataFileCount);
             writer.Write((byte)MESSAGE_VERSION);
             // The ID is fixed at 65535 rather than taken from a caller, and 65535 gives the same
             // bytes in either byte order.

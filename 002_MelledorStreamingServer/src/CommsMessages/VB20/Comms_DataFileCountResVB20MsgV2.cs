@@ -29,7 +29,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             writer.Write((byte)50);
             // The V1 message type is used here, so a receiver can only tell this message apart
             // from V1 by the version byte.
-            writer.Write((byte)VB20MsgTypes.DataFileCountResV1);
+            writer.Write((byte)VB20Type.DataFileCount);
             writer.Write((byte)MESSAGE_VERSION);
             writer.Write((ushort)IPAddress.HostToNetworkOrder((short)messageId));
             // An empty or null name goes out as a zero length with no name bytes.

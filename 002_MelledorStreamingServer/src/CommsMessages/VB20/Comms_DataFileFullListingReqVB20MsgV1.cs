@@ -30,7 +30,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write((byte)0x32);
-            writer.Write((byte)VB20MsgTypes.DataFileFullListingReqV1);
+            writer.Write((byte)VB20Type.DataFileFullListing);
             writer.Write((byte)MESSAGE_VERSION);
             writer.Write((ushort)IPAddress.HostToNetworkOrder((short)messageId));
             writer.Write((byte)dataFileType);

@@ -16,7 +16,7 @@ namespace Melledor.StreamingServer.CommsMessages.Encoder.UDP
 
             MemoryStream mem = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(mem);
-            bw.Write((byte)Comms_MsgTypes.UdpProtocol);
+            bw.Write((byte)EncoderMsgType.UDP_PROTOCOL_MSG);
             bw.Write((byte)UdpProtocolType.MissingPackets);
             bw.Write(channelNo);
             bw.Write(timestampReceived);

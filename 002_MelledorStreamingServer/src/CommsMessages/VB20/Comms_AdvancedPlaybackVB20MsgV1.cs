@@ -1,0 +1,18 @@
+namespace Melledor.StreamingServer.CommsMessages.VB20
+{
+    /// <summary>
+    /// A player's advanced playback request; the server passes it to the encoder unchanged.
+    /// </summary>
+    internal class Comms_AdvancedPlaybackVB20MsgV1 : Comms_VB20Msg
+    {
+        public Comms_AdvancedPlaybackVB20MsgV1(byte[] data)
+            : base(data)
+        {
+        }
+
+        public override string ToString()
+        {
+            return string.Format("Comms_AdvancedPlaybackVB20MsgV1: ID={0}, Length={1}", ID, RawDataSize);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+namespace Melledor.StreamingServer.CommsMessages.VB20
+{
+    /// <summary>
+    /// The older form with no stream name; the status is the single byte after the header.
+    /// </summary>
+    internal class Comms_AlarmInputStatusVB20MsgV1 : Comms_VB20Msg
+    {
+        public Comms_AlarmInputStatusVB20MsgV1(byte[] data)
+            : base(data)
+        {
+        }
+
+        public AlarmInputStatus AlarmInputStatus { get { return (AlarmInputStatus)RawData[5]; } }
+
+        public override string ToString()
+        {
+            return string.Format("Comms_AlarmInputStatusVB20MsgV1: ID={0}, AlarmInputStatus={1}", ID, AlarmInputStatus);
+        }
+    }
+}
