@@ -8,8 +8,11 @@ dotnet build StreamingServer.slnx -nologo -v:q -clp:NoSummary
 
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
 tests=tests/StreamingServer.Tests/bin/Debug
+# The configuration tool's tests need a display: without one they run under xvfb-run.
+display=()
+[ -n "${DISPLAY:-}" ] || display=(xvfb-run -a)
 rc=0
-MONO_IOMAP=all mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+MONO_IOMAP=all "${display[@]}" mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     "$tests/StreamingServer.Tests.dll" -xml "$tests/TestResults.xml" || rc=$?
 
 # The runner's summary in the plain "N passed, N failed" form.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
@@ -32,6 +33,7 @@ namespace StreamingServerConfig
         private BindingList<StreamEvent> _streamEvents;
         private GroupBox[] _pages;
         private bool _updating;
+        private readonly Dictionary<Control, string> _errors = new Dictionary<Control, string>();
 
         #endregion Data Member Declarations
 
@@ -298,7 +300,7 @@ namespace StreamingServerConfig
         private void buttonOK_Click(object sender, EventArgs e)
         {
             // a page with an error is shown instead of saving
-            Control invalid = FindInvalidControl(this);
+            Control invalid = _errors.FirstOrDefault(error => error.Value.Length > 0).Key;
             if (invalid != null)
             {
                 listView1.Items[Array.FindIndex(_pages, page => page.Contains(invalid))].Selected = true;
@@ -322,17 +324,10 @@ namespace StreamingServerConfig
             Close();
         }
 
-        private Control FindInvalidControl(Control parent)
+        private void SetError(Control control, string error)
         {
-            foreach (Control control in parent.Controls)
-            {
-                Control invalid = errorProvider.GetError(control).Length > 0 ? control : FindInvalidControl(control);
-                if (invalid != null)
-                {
-                    return invalid;
-                }
-            }
-            return null;
+            _errors[control] = error;
+            errorProvider.SetError(control, error);
         }
 
         private void ShowError(string text, Exception ex)
@@ -433,7 +428,7 @@ namespace StreamingServerConfig
                         error = "The port is also the " + checkBoxes[j].Text;
                     }
                 }
-                errorProvider.SetError(ports[i], error);
+                SetError(ports[i], error);
             }
             ValidateConnections(checkBoxPlayerPort, checkBoxPlayerSecurePort, "player");
             ValidateConnections(checkBoxEncoderPort, checkBoxEncoderSecurePort, "encoder");
@@ -441,8 +436,8 @@ namespace StreamingServerConfig
 
         private void ValidateConnections(CheckBox standard, CheckBox secure, string name)
         {
-            errorProvider.SetError(standard, standard.Checked || secure.Checked ? string.Empty : "Enable at least one " + name + " port");
-            errorProvider.SetError(secure, secure.Checked && _settings.CertificateThumbprint.Length == 0
+            SetError(standard, standard.Checked || secure.Checked ? string.Empty : "Enable at least one " + name + " port");
+            SetError(secure, secure.Checked && _settings.CertificateThumbprint.Length == 0
                 ? "Choose an SSL certificate for secure " + name + " connections" : string.Empty);
         }
 
@@ -471,7 +466,7 @@ namespace StreamingServerConfig
 
         private void ValidateProtocols()
         {
-            errorProvider.SetError(checkBoxTLS11, checkBoxTLS11.Checked || checkBoxTLS12.Checked ? string.Empty : "Allow at least one protocol");
+            SetError(checkBoxTLS11, checkBoxTLS11.Checked || checkBoxTLS12.Checked ? string.Empty : "Allow at least one protocol");
         }
 
         private void buttonCreateSelfSignedCert_Click(object sender, EventArgs e)
@@ -513,6 +508,17 @@ namespace StreamingServerConfig
         private void ImportCertificate(byte[] pfx, string password)
         {
             X509Certificate2 certificate = new X509Certificate2(pfx, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono's store keeps only the certificate; it loads the key from the machine key pair named by the hex of Mono.Security's X509Certificate.Hash
+                object monoCertificate = Activator.CreateInstance(Type.GetType("Mono.Security.X509.X509Certificate, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true), certificate.RawData);
+                string container = BitConverter.ToString((byte[])monoCertificate.GetType().GetProperty("Hash").GetValue(monoCertificate)).Replace("-", "");
+                using (RSACryptoServiceProvider key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container, Flags = CspProviderFlags.UseMachineKeyStore }))
+                {
+                    key.ImportParameters(((RSA)certificate.PrivateKey).ExportParameters(true));
+                    key.PersistKeyInCsp = true;
+                }
+            }
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(certificate);
@@ -526,12 +532,7 @@ namespace StreamingServerConfig
             string subject = "CN=" + Environment.MachineName;
             if (Environment.OSVersion.Platform != PlatformID.Unix)
             {
-                using (RSA rsa = RSA.Create(2048))
-                using (X509Certificate2 certificate = new CertificateRequest(subject, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-                    .CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddYears(10)))
-                {
-                    return certificate.Export(X509ContentType.Pfx, string.Empty);
-                }
+                return CreateSelfSignedCertificate(subject);
             }
             // Mono has no CertificateRequest: openssl makes the certificate, in the PKCS#12 form Mono reads
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -548,12 +549,25 @@ namespace StreamingServerConfig
             }
         }
 
+        /// <summary>
+        /// Kept apart so that Mono, which lacks CertificateRequest, never compiles it.
+        /// </summary>
+        private static byte[] CreateSelfSignedCertificate(string subject)
+        {
+            using (RSA rsa = RSA.Create(2048))
+            using (X509Certificate2 certificate = new CertificateRequest(subject, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddYears(10)))
+            {
+                return certificate.Export(X509ContentType.Pfx, string.Empty);
+            }
+        }
+
         private string ChooseCertificate()
         {
             using (DialogForm dialog = new DialogForm("Choose SSL Certificate"))
             {
                 ListBox certificates = dialog.AddField("Certificate", new ListBox { Name = "listBoxCertificates", Width = 520 });
-                foreach (X509Certificate2 certificate in GetCertificates())
+                foreach (X509Certificate2 certificate in GetCertificates().Cast<X509Certificate2>().Where(c => c.HasPrivateKey))
                 {
                     certificates.Items.Add(certificate.Thumbprint + "  " + certificate.Subject);
                 }
@@ -584,7 +598,8 @@ namespace StreamingServerConfig
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
-            X509Certificate2Collection certificates = store.Certificates;
+            // a copy: Mono empties store.Certificates on Close
+            X509Certificate2Collection certificates = new X509Certificate2Collection(store.Certificates);
             store.Close();
             return certificates;
         }
@@ -625,7 +640,7 @@ namespace StreamingServerConfig
 
         private void textBoxAlertServerHost_TextChanged(object sender, EventArgs e)
         {
-            errorProvider.SetError(textBoxAlertServerHost, checkBoxAlertServer.Checked && textBoxAlertServerHost.Text.Trim().Length == 0
+            SetError(textBoxAlertServerHost, checkBoxAlertServer.Checked && textBoxAlertServerHost.Text.Trim().Length == 0
                 ? "Enter the Alert Server host" : string.Empty);
         }
 

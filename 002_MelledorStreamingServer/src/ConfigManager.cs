@@ -1215,7 +1215,7 @@ namespace Melledor.StreamingServer
                                         }
                                     }
 
-                                    if (Settings.Default.EncoderConnections == SocketType.TCP || Settings.Default.EncoderConnections == SocketType.Both)
+                                    if (Settings.Default.EncoderConnections == SocketType.Standard || Settings.Default.EncoderConnections == SocketType.Both)
                                     {
                                         mEncoderListener = new V264EncoderListener(Settings.Default.EncoderPort);
                                         mEncoderListener.Start();

@@ -10,6 +10,7 @@ namespace Melledor.StreamingServer
     /// </summary>
     internal partial class CoreStreamingServer
     {
+        private Telnet.TelnetManager _telnetManager;
         private static readonly string LicenceKeyPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "serverlicence.key");
 
         public void Start()
@@ -21,7 +22,16 @@ namespace Melledor.StreamingServer
             Program.ClientLicences = ClientLicences.Load();
 
             // Streams, listeners and subsystems start below, in this order.
+            ConfigManager.Instance().Load();
+            ConfigManager.Instance().StartAll();
+            StartPlayerListeners();
             StartVProxyDiscovery();
+            if (Properties.Settings.Default.GPSForwardEnable) GPSManager.Instance.Start();
+            if (Properties.Settings.Default.SentinelEnable) SentinelManager.Instance.Start();
+            if (Properties.Settings.Default.TitanEnable) TitanManager.Instance.Start();
+            if (Properties.Settings.Default.IcomplyEnable) icomply.IComplyConnection.Instance.Start();
+            if (Properties.Settings.Default.AlertServerEnable) AlertServer.AlertServerConnection.Instance.Start();
+            if (Properties.Settings.Default.TelnetEnabled) { _telnetManager = new Telnet.TelnetManager(); _telnetManager.Start(); }
 
             Program.Trace(TraceLevel.Info, "Streaming server started");
         }
@@ -29,7 +39,16 @@ namespace Melledor.StreamingServer
         public void Stop()
         {
             // Listeners, subsystems and streams stop below, in this order.
+            Communication.ConnectionManager.Instance.Stop();
+            _telnetManager?.Stop();
+            _telnetManager = null;
             if (_multicastListener != null) { _multicastListener.Stop(); _multicastListener = null; }
+            GPSManager.Instance.Stop();
+            if (Properties.Settings.Default.SentinelEnable) SentinelManager.Instance.Stop();
+            if (Properties.Settings.Default.TitanEnable) TitanManager.Instance.Stop();
+            icomply.IComplyConnection.Instance.Stop();
+            AlertServer.AlertServerConnection.Instance.Stop();
+            ConfigManager.Instance().StopAll();
 
             Program.Trace(TraceLevel.Info, "Streaming server stopped");
         }

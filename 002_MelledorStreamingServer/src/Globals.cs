@@ -13,6 +13,9 @@ namespace Melledor.StreamingServer
 
         private const string STACK_LOCK_FILE_NAME = "stacklock.txt";
 
+        public const char Space = ' ';
+        public const char Comma = ',';
+
         /// <summary>
         /// Verify if the lock slot is available. If so, perform the action. If not, keep trying 
         /// until it becomes available.
@@ -96,6 +99,24 @@ namespace Melledor.StreamingServer
         }
 
         
+        /// <summary>
+        /// The typed form of MyLockToReturn.
+        /// </summary>
+        public static T MyLockToReturn<T>(Object lockObject, string lockObjectName, Func<T> action, [CallerLineNumber] int lineNumber = 0, [CallerMemberName] string caller = null, [CallerFilePath] string filepath = null)
+        {
+            while (!Monitor.TryEnter(lockObject, TIMEOUT_PERIOD_MS))
+            {
+            }
+            try
+            {
+                return action();
+            }
+            finally
+            {
+                Monitor.Exit(lockObject);
+            }
+        }
+
         /// <summary>
         /// This is the object-returning form of MyLockToReturn. The caller has to cast the result
         /// back to the type it expects.

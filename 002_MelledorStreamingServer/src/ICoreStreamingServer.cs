@@ -10,12 +10,9 @@ using System.Xml; // For XmlElement
 using Melledor.StreamingServer.Filters;
 using Melledor.StreamingServer.Licences;
 using Melledor.StreamingServer.V264;
-using Melledor.Utilities;
-using Melledor.StreamingServer.SecurityHelpers;
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using Melledor.StreamingServer.WCF;
 using System.ServiceModel.Description;
 using Melledor.StreamingServer.Events;
 using System.Security.Cryptography.X509Certificates;
@@ -283,7 +280,7 @@ namespace Melledor.StreamingServer
     /// </summary>
     internal enum StreamState
     {
-        NotRunning = 0, CantRun, Running, Connected, NotEnoughLicences
+        NotRunning = 0, CantRun, Running, Connected, NotEnoughLicences, Errored
     }
     #endregion
 }

@@ -49,7 +49,12 @@ namespace Melledor.StreamingServer
         private object _stateLock = new object();
         private AutoResetEvent _runEvent = new AutoResetEvent(false);
         private volatile bool _running;
+        /// <summary>
+        /// True while the player wants data: set by STREAM_REQUEST (unless it asks to wait for
+        /// START_STREAMING) and START_STREAMING, cleared by STOP_STREAMING.
+        /// </summary>
         private volatile bool _streaming;
+        private volatile string _changeToStreamName;
 
         public PlayerConnection(Socket socket, X509Certificate2 certificate)
         {
@@ -75,13 +80,6 @@ namespace Melledor.StreamingServer
         public bool RequestedDefaultChannel { get; private set; }
         public uint LastRecvTimestamp { get; private set; }
         public uint LastPlayedTimestamp { get; private set; }
-        public DateTime ConnectedTime { get; private set; } = DateTime.Now;
-
-        /// <summary>
-        /// True while the player wants data: set by STREAM_REQUEST (unless it asks to wait for
-        /// START_STREAMING) and START_STREAMING, cleared by STOP_STREAMING.
-        /// </summary>
-        public bool Streaming { get { return _streaming; } }
 
         #endregion
 
@@ -480,18 +478,16 @@ namespace Melledor.StreamingServer
         }
 
         /// <summary>
-        /// Moves this player to the named stream. With defaultChannelOnly only a player that asked
-        /// for the default channel moves (the user's dynamic stream changed).
+        /// Moves this player to the named stream (on its run thread, as the caller holds the
+        /// connection manager's lock). With defaultChannelOnly only a player that asked for the
+        /// default channel moves (the user's dynamic stream changed).
         /// </summary>
         public void ChangeStream(string streamName, bool defaultChannelOnly)
         {
             if (defaultChannelOnly && !RequestedDefaultChannel)
                 return;
-            Stream stream = ConfigManager.Instance().GetStreamFromName(streamName);
-            if (stream != null && stream != Stream)
-            {
-                AttachToStream(stream);
-            }
+            _changeToStreamName = streamName;
+            _runEvent.Set();
         }
 
         /// <summary>
@@ -523,6 +519,16 @@ namespace Melledor.StreamingServer
             while (_running)
             {
                 _runEvent.WaitOne(1000);
+                string changeToStreamName = _changeToStreamName;
+                if (changeToStreamName != null)
+                {
+                    _changeToStreamName = null;
+                    Stream stream = ConfigManager.Instance().GetStreamFromName(changeToStreamName);
+                    if (stream != null && stream != Stream)
+                    {
+                        AttachToStream(stream);
+                    }
+                }
                 V264LiveStream liveStream = Stream as V264LiveStream;
                 if (_running && liveStream != null)
                 {
@@ -535,7 +541,7 @@ namespace Melledor.StreamingServer
 
         public override string ToString()
         {
-            return string.Format("0x{0} {1} {2} {3} {4}", ShortId, RemoteEndPoint, ConnectionType, User == null ? "" : User.Name, StreamName);
+            return string.Format("0x{0} {1} {2} {3} {4} {5}", ShortId, RemoteEndPoint, ConnectionType, PlayerInfo, User == null ? "" : User.Name, StreamName);
         }
     }
 }

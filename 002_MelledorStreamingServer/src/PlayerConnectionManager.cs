@@ -1,4 +1,3 @@
-using StreamingServer.Common.Config.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -707,6 +706,14 @@ namespace Melledor.StreamingServer
             else if (msg is ISupportStreamName)
             {
                 streamName = ((ISupportStreamName)msg).StreamName;
+            }
+            else if (msg is Comms_AlertServerMsg)
+            {
+                // The id names the stream on the way in; it is replaced by this connection's id,
+                // so that the Alert Server's answer comes back here (SendAlertServerMessage).
+                Comms_AlertServerMsg alertServerMsg = (Comms_AlertServerMsg)msg;
+                streamName = alertServerMsg.Id;
+                msg = new Comms_AlertServerMsg(alertServerMsg.Direction, playerConnection.Id.ToString(), alertServerMsg.Data);
             }
 
             Stream stream = playerConnection.Stream;

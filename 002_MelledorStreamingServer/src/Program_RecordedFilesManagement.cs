@@ -6,8 +6,9 @@ using System.Linq;
 namespace Melledor.StreamingServer
 {
     /// <summary>
-    /// Looks after the recordings under LocalSettings.VideoStoragePath: the free disk space kept,
-    /// the retention period (days, 0 keeps recordings for ever) and the overwriting of the oldest.
+    /// Looks after the recordings (*.v264, written by V264.Recorder) under
+    /// LocalSettings.VideoStoragePath: the free disk space kept, the retention period (days, 0
+    /// keeps recordings for ever) and the overwriting of the oldest.
     /// </summary>
     internal static class Program_RecordedFilesManagement
     {
@@ -23,7 +24,7 @@ namespace Melledor.StreamingServer
             try
             {
                 DirectoryInfo storage = Directory.CreateDirectory(settings.VideoStoragePath);
-                FileInfo[] files = storage.GetFiles("*", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).ToArray();
+                FileInfo[] files = storage.GetFiles("*.v264", SearchOption.AllDirectories).OrderBy(f => f.LastWriteTimeUtc).ToArray();
                 int next = 0;
                 if (settings.RecordingRetentionPeriod > 0)
                 {

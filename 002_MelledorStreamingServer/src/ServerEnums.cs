@@ -13,7 +13,9 @@ namespace Melledor.StreamingServer
 		VB2X = 2,
 		VB3X = 3,
 		VB1XBodycam = 4,
-        AutoAdd = 20
+        AutoAdd = 20,
+        /// <summary> Accepts an encoder of any licence type. </summary>
+        Unknown = 21
     }
 
     /// <summary>

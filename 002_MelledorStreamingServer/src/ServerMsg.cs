@@ -99,10 +99,9 @@ namespace Melledor.StreamingServer
                     // Is this message an Alert Server Message?
                     case (Byte)ClientMsgType.ALERT_SERVER_MSG:
                         // Alert-server messages are built the same way whichever side sent them,
-                        // so this case ignores fromClient. Unlike the helper paths, this
-                        // constructor is not wrapped in a try/catch in Create, so any exception it
-                        // throws reaches the caller.
-                        msg = new Comms_AlertServerMsg(bytes);
+                        // so this case ignores fromClient. CreateClientMsg builds it inside its
+                        // try/catch, so a malformed message gives null.
+                        msg = CreateClientMsg(bytes);
                         // This is reached for either side. The encoder table in CreateEncoderMsg
                         // has no alert-server case, so handling it here is the only way an
                         // encoder-sent alert message gets its own type.
@@ -125,9 +124,7 @@ namespace Melledor.StreamingServer
                     // non-null base message.
                     default:
 
-                        // The per-side factories catch every exception and return null. Because of
-                        // that, Create as a whole only throws if the alert-server constructor
-                        // throws.
+                        // The per-side factories catch every exception and return null.
                         if (fromClient)
                             msg = ServerMsg.CreateClientMsg(bytes);
                         else

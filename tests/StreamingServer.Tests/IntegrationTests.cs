@@ -1,13 +1,19 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using Melledor.StreamingServer;
+using Melledor.StreamingServer.CommsMessages.VB20;
+using Melledor.StreamingServer.Events;
 using Melledor.StreamingServer.Properties;
+using Melledor.StreamingServer.Sentinel;
+using Melledor.StreamingServer.V264;
 using Xunit;
 
 namespace StreamingServer.Tests
@@ -18,13 +24,30 @@ namespace StreamingServer.Tests
         [Fact]
         public void QueuedMailsAllReachTheSmtpServer()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            new Stubs.SmtpSink(25, dir).Start();   // system.net/mailSettings: localhost:25
-            MailQueue.Send("ops@example.com", "first", "one");
-            MailQueue.Send("ops@example.com", "second", "two");
-            for (int i = 0; i < 100 && Directory.GetFiles(dir).Length < 2; i++)
-                Thread.Sleep(100);
-            Assert.Equal(new[] { "Subject: first", "Subject: second" }, Directory.GetFiles(dir).OrderBy(f => f).Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject:"))));
+            string id = Guid.NewGuid().ToString("N");
+            MailQueue.Send("ops@example.com", "first " + id, "one");
+            MailQueue.Send("ops@example.com", "second " + id, "two");
+            Assert.Equal(new[] { "Subject: first " + id, "Subject: second " + id }, SmtpPeer.Subjects(id, 2));
+        }
+
+        /// <summary>An RMC date is ddmmyy: 31-12-1999 must reach Sentinel as that day, not be dropped.</summary>
+        [Fact]
+        public void RmcFixReachesSentinelWithItsDate()
+        {
+            SentinelPeer.EnableFor(1);
+            SentinelManager.Instance.Start();
+            try
+            {
+                SentinelManager.Instance.AddMessage(new Comms_GPSStatusVB20MsgV2("cam1", "$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,311299,003.1,W*6A\r\n", 1));
+                SentinelEvent report = SentinelPeer.Next();
+                Assert.Equal("LOCALHOST-CAM1", report.EntityDetails.EntityID);
+                Assert.Equal("LocationReport", report.Events[0].EventType);
+                Assert.Equal(new DateTime(1999, 12, 31, 12, 35, 19), report.Events[0].Locations[0].LocationTime);
+            }
+            finally
+            {
+                SentinelManager.Instance.Stop();
+            }
         }
 
         [Fact]
@@ -55,6 +78,214 @@ namespace StreamingServer.Tests
                 core.Stop();
                 Settings.Default["VProxyMulticastEnabled"] = false;
             }
+        }
+    }
+
+    /// <summary>
+    /// What a stream feeds to the integrations, through a stream made by the core's CreateV264LiveStream
+    /// and an encoder peer on the encoder port ([int32 BE length][message] frames).
+    /// </summary>
+    public class IntegrationStreamTests : IDisposable
+    {
+        private const string Rmc = "$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,311299,003.1,W*6A\r\n";
+        private readonly CoreStreamingServer _core = new CoreStreamingServer();
+        private readonly string _guid = "INT" + Guid.NewGuid().ToString("N").ToUpper();
+        private readonly string _name = "Cam" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        private readonly int _gps2tcpPort = FreePort();
+        private readonly UdpClient _gpsPeer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        private readonly TcpListener _icomplyPeer = new TcpListener(IPAddress.Loopback, 0);
+        private V264LiveStream _stream;
+
+        public IntegrationStreamTests()
+        {
+            _icomplyPeer.Start();
+            Settings.Default["EncoderPort"] = FreePort();
+            Settings.Default["GPSForwardEnable"] = true;
+            Settings.Default["GPSForwardHost"] = "127.0.0.1";
+            Settings.Default["GPSForwardPort"] = ((IPEndPoint)_gpsPeer.Client.LocalEndPoint).Port;
+            Settings.Default["GPS2TCPEnable"] = true;
+            Settings.Default["TitanEnable"] = true;
+            Settings.Default["TitanPort"] = FreePort();
+            Settings.Default["IcomplyEnable"] = true;
+            Settings.Default["IcomplyHost"] = "127.0.0.1";
+            Settings.Default["IcomplyPort"] = ((IPEndPoint)_icomplyPeer.LocalEndpoint).Port;
+            Settings.Default["MaxDailyEmailsPerStream"] = 2u;
+            SentinelPeer.EnableFor(1);
+            _core.Start();
+            _stream = ((ICoreStreamingServer)_core).CreateV264LiveStream(_guid, _name, false, "ops@example.com", true, true, true, _gps2tcpPort, "", 0, 100,
+                SIBehaviour.DontCheckBuffer, EncoderLicenceType.Unknown, false, false, new EncoderEvents(), "", false);
+        }
+
+        public void Dispose()
+        {
+            ((ICoreStreamingServer)_core).RemoveStream(_guid);
+            _core.Stop();
+            _gpsPeer.Close();
+            _icomplyPeer.Stop();
+            foreach (string name in new[] { "GPSForwardEnable", "GPS2TCPEnable", "TitanEnable", "IcomplyEnable", "SentinelEnable" })
+                Settings.Default[name] = false;
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Connects an encoder peer that names this stream.</summary>
+        private TcpClient ConnectEncoder()
+        {
+            TcpClient encoder = new TcpClient("127.0.0.1", Settings.Default.EncoderPort);
+            byte[] guid = Encoding.ASCII.GetBytes(_guid);
+            Send(encoder, new byte[] { 11 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(guid.Length))).Concat(guid).ToArray());
+            for (int i = 0; i < 50 && _stream.StreamState != StreamState.Connected; i++)
+                Thread.Sleep(100);
+            return encoder;
+        }
+
+        private static void Send(TcpClient encoder, byte[] message)
+        {
+            encoder.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(message.Length)), 0, 4);
+            encoder.GetStream().Write(message, 0, message.Length);
+        }
+
+        [Fact]
+        public void GpsSentenceGoesToUdpGps2TcpAndSentinel()
+        {
+            using (TcpClient encoder = ConnectEncoder())
+            using (TcpClient gpsClient = new TcpClient("127.0.0.1", _gps2tcpPort))
+            {
+                Thread.Sleep(200);
+                Send(encoder, new Comms_GPSStatusVB20MsgV2(_name, Rmc, 1).RawData);
+
+                IPEndPoint from = null;
+                _gpsPeer.Client.ReceiveTimeout = 5000;
+                Assert.Equal("localhost\0" + _name + "\0" + Rmc.TrimEnd(), Encoding.ASCII.GetString(_gpsPeer.Receive(ref from)));
+                gpsClient.ReceiveTimeout = 5000;
+                Assert.Equal(Rmc.TrimEnd(), new StreamReader(gpsClient.GetStream()).ReadLine());
+                var location = SentinelPeer.Next().Events[0].Locations[0];
+                Assert.Equal(new DateTime(1999, 12, 31, 12, 35, 19), location.LocationTime);
+                Assert.Equal(48.1173, location.Latitude, 4);
+            }
+        }
+
+        [Fact]
+        public void AlarmInputReachesTitanAndSentinel()
+        {
+            using (TcpClient encoder = ConnectEncoder())
+            using (TcpClient titan = new TcpClient("127.0.0.1", Settings.Default.TitanPort))
+            {
+                Thread.Sleep(200);
+                byte[] name = Encoding.ASCII.GetBytes(_name);   // alarm input status V4: input 2 On
+                Send(encoder, new byte[] { 50, (byte)VB20Type.AlarmInputStatus, 4, 0, 1 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(name.Length))).Concat(name).Concat(new byte[] { 2, (byte)AlarmInputStatus.On }).ToArray());
+                Send(encoder, new Comms_AlarmEventVB20MsgV2(_name, "14-12-2026_10-00-00 ALARM 3", 2).RawData);
+
+                string frame = "AP0200021" + _name.Length.ToString("000") + _name + "END";
+                byte[] buffer = new byte[frame.Length];
+                titan.ReceiveTimeout = 5000;
+                for (int read = 0; read < buffer.Length; )
+                    read += titan.GetStream().Read(buffer, read, buffer.Length - read);
+                Assert.Equal(frame, Encoding.ASCII.GetString(buffer));
+                var alarm = SentinelPeer.Next();
+                Assert.Equal("LOCALHOST-" + _name.ToUpper(), alarm.EntityDetails.EntityID);
+                Assert.Equal(3, alarm.Events[0].AlarmSystem.Zone.ZoneID);
+            }
+        }
+
+        [Fact]
+        public void IComplySeesTheEncoderConnectAndDisconnect()
+        {
+            using (TcpClient peer = _icomplyPeer.AcceptTcpClient())
+            {
+                BinaryReader reader = new BinaryReader(peer.GetStream());
+                Func<string> next = () =>
+                {
+                    string frame;
+                    do frame = Encoding.ASCII.GetString(reader.ReadBytes(IPAddress.NetworkToHostOrder(reader.ReadInt32())));
+                    while (!frame.Contains("\0" + _name + "\0"));   // keep-alives and other streams
+                    return frame;
+                };
+                peer.ReceiveTimeout = 10000;
+                ConnectEncoder().Close();
+                while (next() != "localhost\0" + _name + "\0\u0001\0\u0001") { }   // after any snapshot of the stream offline
+                Assert.Equal("localhost\0" + _name + "\0\u0001\0\0", next());
+            }
+        }
+
+        [Fact]
+        public void ConnectAndDisconnectMailsStopAtTheDailyLimit()
+        {
+            ConnectEncoder().Close();
+            SmtpPeer.Subjects(_name, 2);
+            ConnectEncoder().Close();
+            Thread.Sleep(1000);
+            Assert.Equal(new[] { "Subject: " + _name + " - Encoder connected", "Subject: " + _name + " - Encoder disconnected" }, SmtpPeer.Subjects(_name, 3));
+        }
+    }
+
+    /// <summary>The SMTP server of system.net/mailSettings (localhost:25), one per run.</summary>
+    internal static class SmtpPeer
+    {
+        private static readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+
+        static SmtpPeer()
+        {
+            new Stubs.SmtpSink(25, Dir).Start();
+        }
+
+        /// <summary>The subjects holding text, in arrival order, once count have come (or after 10 s).</summary>
+        public static string[] Subjects(string text, int count)
+        {
+            string[] subjects = null;
+            for (int i = 0; i < 100 && (subjects == null || subjects.Length < count); i++, Thread.Sleep(100))
+                subjects = Directory.GetFiles(Dir).OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f).Substring(5)))
+                    .Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject:"))).Where(l => l.Contains(text)).ToArray();
+            return subjects;
+        }
+    }
+
+    /// <summary>
+    /// A Sentinel event processor on this machine (WCF basicHttpBinding, the stand-in's contract),
+    /// one per run because SentinelManager reads its settings once.
+    /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    internal class SentinelPeer : SentinelStub.IEventProcessor
+    {
+        private static readonly BlockingCollection<SentinelEvent> Events = new BlockingCollection<SentinelEvent>();
+        private static int _port;
+
+        public static void EnableFor(int gpsIntervalSeconds)
+        {
+            if (_port == 0)
+            {
+                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                _port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                ServiceHost host = new ServiceHost(new SentinelPeer());
+                host.AddServiceEndpoint(typeof(SentinelStub.IEventProcessor), new BasicHttpBinding(), "http://127.0.0.1:" + _port + "/XMLEventProcessor/Service/EventProcessor");
+                host.Open();
+            }
+            Settings.Default["SentinelEnable"] = true;
+            Settings.Default["SentinelHost1"] = "127.0.0.1";
+            Settings.Default["SentinelPort1"] = _port;
+            Settings.Default["SentinelGPSInterval"] = gpsIntervalSeconds;
+        }
+
+        public static SentinelEvent Next()
+        {
+            SentinelEvent e;
+            Assert.True(Events.TryTake(out e, 10000));
+            return e;
+        }
+
+        public SentinelEventResponse SendEvent(SentinelEvent sentinelEvent)
+        {
+            Events.Add(sentinelEvent);
+            return new SentinelEventResponse { Success = true };
         }
     }
 }

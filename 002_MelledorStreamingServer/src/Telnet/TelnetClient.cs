@@ -72,22 +72,13 @@ namespace Melledor.StreamingServer.Telnet
             }
         }
 
+        /// <summary>
+        /// Writes the bytes before returning, so a reply is out before the session can be closed;
+        /// a failed write throws to the caller.
+        /// </summary>
         public void BeginSend(byte[] data)
         {
-            _stream.BeginWrite(data, 0, data.Length, OnSent, null);
-        }
-
-        private void OnSent(IAsyncResult result)
-        {
-            try
-            {
-                _stream.EndWrite(result);
-            }
-            catch (Exception e)
-            {
-                if (!_disposed)
-                    Error?.Invoke(this, new TelnetExceptionEventArgs(e));
-            }
+            _stream.Write(data, 0, data.Length);
         }
 
         public void Dispose()

@@ -14,27 +14,27 @@ namespace Melledor.StreamingServer.V264
         /// Overloads without leaveInnerStreamOpen use the base default, so disposing this stream
         /// also closes innerStream.
         /// </summary>
-        public MySSLStream(Stream innerStream, object tag) : base(innerStream)
+        public MySSLStream(System.IO.Stream innerStream, object tag) : base(innerStream)
         {
             this.Tag = tag;
         }
 
-        public MySSLStream(Stream innerStream, bool leaveInnerStreamOpen, object tag) : base(innerStream, leaveInnerStreamOpen)
+        public MySSLStream(System.IO.Stream innerStream, bool leaveInnerStreamOpen, object tag) : base(innerStream, leaveInnerStreamOpen)
         {
             this.Tag = tag;
         }
 
-        public MySSLStream(Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback)
+        public MySSLStream(System.IO.Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback)
         {
             this.Tag = tag;
         }
 
-        public MySSLStream(Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, LocalCertificateSelectionCallback userCertificateSelectionCallback, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback, userCertificateSelectionCallback)
+        public MySSLStream(System.IO.Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, LocalCertificateSelectionCallback userCertificateSelectionCallback, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback, userCertificateSelectionCallback)
         {
             this.Tag = tag;
         }
 
-        public MySSLStream(Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, LocalCertificateSelectionCallback userCertificateSelectionCallback, EncryptionPolicy encryptionPolicy, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback, userCertificateSelectionCallback, encryptionPolicy)
+        public MySSLStream(System.IO.Stream innerStream, bool leaveInnerStreamOpen, RemoteCertificateValidationCallback userCertificateValidationCallback, LocalCertificateSelectionCallback userCertificateSelectionCallback, EncryptionPolicy encryptionPolicy, object tag) : base(innerStream, leaveInnerStreamOpen, userCertificateValidationCallback, userCertificateSelectionCallback, encryptionPolicy)
         {
             this.Tag = tag;
         }

@@ -4,14 +4,9 @@ using System.Text;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
-using Melledor.Streaming.Detector;
-using Melledor.Streaming;
-using Melledor.Forensic21;
 
-using Melledor.StreamingServer.Serializers.VB20;
 using Melledor.StreamingServer.CommsMessages;
 using Melledor.StreamingServer.CommsMessages.VB20;
-using Melledor.StreamingServer.CommsMessages.ClientServerComms;
 
 namespace Melledor.StreamingServer.V264
 {
@@ -612,6 +607,13 @@ namespace Melledor.StreamingServer.V264
 							GPSManager.Instance.AddMessage(_lastGPSStatusMsg);
 						}
 
+						#region Added for INTEGRATIONS
+						if (Melledor.StreamingServer.Properties.Settings.Default.SentinelEnable)
+						{
+							SentinelManager.Instance.AddMessage(_lastGPSStatusMsg);
+						}
+						#endregion
+
 						if (Melledor.StreamingServer.Properties.Settings.Default.GPS2TCPEnable && this.GPS2TCPPort != 0 && _gps2tcpManager != null)
 						{
 							try
@@ -742,8 +744,8 @@ namespace Melledor.StreamingServer.V264
 					() =>
 					{
                         // Audio-out listing requests are stored in the data file listing table
-                        // under the Invalid file type key, so they share that table and its lock.
-                        const DataFileType dataFileType = DataFileType.Invalid;
+                        // under the AudioOut file type key, so they share that table and its lock.
+                        const DataFileType dataFileType = DataFileType.AudioOut;
 						ClientVB20Requests dataFileRequests;
 
 						if (_dataFileListingRequests.TryGetValue(dataFileType, out dataFileRequests))

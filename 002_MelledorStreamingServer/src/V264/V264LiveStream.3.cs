@@ -237,6 +237,13 @@ namespace Melledor.StreamingServer.V264
                     User.PermissionCheck permissionCheck = User.UserAllowEventAccess;
                     PlayerConnectionManager.Instance.SendMessageFromStream(this, msg, false, true, false, permissionCheck);
 
+                    #region Added for INTEGRATIONS
+                    if (EnableOutputs && Melledor.StreamingServer.Properties.Settings.Default.SentinelEnable)
+                    {
+                        SentinelManager.Instance.AddMessage(msg);
+                    }
+                    #endregion
+
                     if (notify)
                     {
                         // The body is HTML, so the line breaks are tags and the player link is

@@ -10,12 +10,9 @@ using Melledor.StreamingServer.CommsMessages.Encoder;
 using Melledor.StreamingServer.CommsMessages.PassThrough;
 using Melledor.StreamingServer.CommsMessages.VB20;
 using Melledor.StreamingServer.Utility;
-using Melledor.StreamingServer.Utility.RollingDataBuffer;
+using static Melledor.StreamingServer.Utility.RollingDataBuffer;
 using Melledor.StreamingServer.PTZ;
 using Melledor.StreamingServer.Udp;
-using Melledor.StreamingServer.Video;
-using Melledor.StreamingServer.Video.MPEG2;
-using Melledor.StreamingServer.Video.V264;
 using Melledor.StreamingServer;
 
 namespace Melledor.StreamingServer.V264

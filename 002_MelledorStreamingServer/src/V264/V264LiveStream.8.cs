@@ -3,37 +3,8 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using Melledor.Common;
-using Melledor.StreamingServer.Crypto;
 using Melledor.StreamingServer.CommsMessages.VB20;
-using StreamingServer.Common.EncoderStatus;
-using VB20 = Melledor.StreamingServer.VB20;
-using Melledor.StreamingServer.Media;
-using Melledor.StreamingServer.MediaControl;
-using Melledor.StreamingServer.V256.CommsMessages;
-using Melledor.StreamingServer.V264.CommsMessagesV1;
-using Melledor.StreamingServer.V264.CommsMessagesV2;
-using Melledor.StreamingServer.V264.Udp;
-using Melledor.StreamingServer.Comms.WCF;
-using Melledor.StreamingServer.CommsMessages.VB20.OlderVersions;
 using Melledor.StreamingServer.Udp;
-using Melledor.StreamingServer.CommsMessages.VB20.MessenserApp;
-using Melledor.StreamingServer.Common.m2a;
-using Melledor.StreamingServer.Common.WDMTypes;
-using static Melledor.StreamingServer.CommsMessages.VB20.OlderVersions.Comms_VB20_MetaData;
-using Melledor.StreamingServer.Common.SmartZoom;
-using StreamingServerServiceWCFInterface.WCF.Contracts;
-using Melledor.Common.EncryptionSettings;
-using Melledor.StreamingServer.Common.H265.Common;
-using Melledor.StreamingServer.V264.Controllers;
-using StreamingServer_UDP_Handling.Models.Streaming.V256.H264;
-using Melledor.StreamingServer.V264.Controllers.LiveStreaming;
-using Melledor.StreamingServer.V264.Controllers.EncoderComms;
-using Melledor.StreamingServer.V264.Configuration;
-using StreamingServer_UDP_Handling.Msg_Handling;
-using StreamingServer_UDP_Handling.Udp_Settings;
-using Melledor.StreamingServer.V264.Common_and_Statemachine;
-using Melledor.StreamingServer.V264.Controllers.Motion_and_AO;
-using Melledor.StreamingServer.Diagnostics;
 
 namespace Melledor.StreamingServer.V264
 {
@@ -42,6 +13,7 @@ namespace Melledor.StreamingServer.V264
         protected enum StreamTypes
         {
             VideoPlay = 0x00,
+            Video = VideoPlay,
             VideoSI = 0x01,
             Audio = 0x02
         }

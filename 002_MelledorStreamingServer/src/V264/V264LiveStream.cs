@@ -10,7 +10,6 @@ using Melledor.StreamingServer.CommsMessages.PTT;
 using Melledor.StreamingServer.CommsMessages.VB20;
 using Melledor.StreamingServer.AlertServer;
 using Melledor.StreamingServer.Events;
-using Melledor.StreamingServer.PTT;
 using Melledor.StreamingServer.PTZ;
 using Melledor.StreamingServer.Utility;
 using Melledor.StreamingServer.V264.SocketTunnel;
@@ -275,6 +274,13 @@ namespace Melledor.StreamingServer.V264
             // The base stop runs first, then the local buffers and encoder state are reset.
             base.Stop();
             Reset();
+            #region Added for INTEGRATIONS
+            if (_gps2tcpManager != null)
+            {
+                _gps2tcpManager.Stop();
+                _gps2tcpManager = null;
+            }
+            #endregion
         }
 
         public override bool Recording
@@ -285,6 +291,7 @@ namespace Melledor.StreamingServer.V264
             }
             set
             {
+                base.Recording = value;
                 Globals.MyLock(_lockObject, "_lockObject", () =>
                 {
                     // The server licence overrides the caller. Setting true without

@@ -44,7 +44,7 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
         /// <summary>
         /// The PTZ command id.
         /// </summary>
-        public byte Command { get { return this.RawData[3]; } }
+        public PTZRequestMessageCommand Command { get { return (PTZRequestMessageCommand)this.RawData[3]; } }
 
         /// <summary>
         /// PTZ command argument 1

@@ -5,23 +5,9 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
     /// </summary>
     internal class Comms_AlarmInputStatusVB20MsgV2 : Comms_VB20Msg, ISupportStreamName
     {
-        private const byte MESSAGE_VERSION = 2;
-
         public Comms_AlarmInputStatusVB20MsgV2(byte[] data)
             : base(data)
         {
-        }
-
-        public Comms_AlarmInputStatusVB20MsgV2(string streamName, AlarmInputStatus status, ushort id)
-            : base(null)
-        {
-            StreamName = streamName;
-            AlarmInputStatus = status;
-
-            var writer = WriteHeader(VB20Type.AlarmInputStatus, MESSAGE_VERSION, id);
-            WriteString(writer, streamName);
-            writer.Write((byte)status);
-            RawData = ToBytes(writer);
         }
 
         public string StreamName { get; private set; }

@@ -5,25 +5,9 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
     /// </summary>
     internal class Comms_AlarmInputStatusVB20MsgV4 : Comms_VB20Msg, ISupportStreamName
     {
-        private const byte MESSAGE_VERSION = 4;
-
         public Comms_AlarmInputStatusVB20MsgV4(byte[] data)
             : base(data)
         {
-        }
-
-        public Comms_AlarmInputStatusVB20MsgV4(string streamName, byte alarmInputId, AlarmInputStatus status, ushort id)
-            : base(null)
-        {
-            StreamName = streamName;
-            AlarmInputId = alarmInputId;
-            AlarmInputStatus = status;
-
-            var writer = WriteHeader(VB20Type.AlarmInputStatus, MESSAGE_VERSION, id);
-            WriteString(writer, streamName);
-            writer.Write(alarmInputId);
-            writer.Write((byte)status);
-            RawData = ToBytes(writer);
         }
 
         public string StreamName { get; private set; }
