@@ -510,10 +510,8 @@ namespace StreamingServerConfig
             X509Certificate2 certificate = new X509Certificate2(pfx, password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
             if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
-                // Mono's store keeps only the certificate; it loads the key from the machine key pair named by the hex of Mono.Security's X509Certificate.Hash
-                object monoCertificate = Activator.CreateInstance(Type.GetType("Mono.Security.X509.X509Certificate, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true), certificate.RawData);
-                string container = BitConverter.ToString((byte[])monoCertificate.GetType().GetProperty("Hash").GetValue(monoCertificate)).Replace("-", "");
-                using (RSACryptoServiceProvider key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container, Flags = CspProviderFlags.UseMachineKeyStore }))
+                // Mono's store keeps only the certificate, and loads its key from this container
+                using (RSACryptoServiceProvider key = new RSACryptoServiceProvider(MonoKeyContainer(certificate)))
                 {
                     key.ImportParameters(((RSA)certificate.PrivateKey).ExportParameters(true));
                     key.PersistKeyInCsp = true;
@@ -525,6 +523,15 @@ namespace StreamingServerConfig
             store.Close();
             _settings.CertificatePassword = password;
             SetCertificate(certificate.Thumbprint);
+        }
+
+        /// <summary>
+        /// The machine key container Mono's store loads a certificate's private key from: the hex of Mono.Security's X509Certificate.Hash.
+        /// </summary>
+        internal static CspParameters MonoKeyContainer(X509Certificate2 certificate)
+        {
+            object monoCertificate = Activator.CreateInstance(Type.GetType("Mono.Security.X509.X509Certificate, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true), certificate.RawData);
+            return new CspParameters { KeyContainerName = BitConverter.ToString((byte[])monoCertificate.GetType().GetProperty("Hash").GetValue(monoCertificate)).Replace("-", ""), Flags = CspProviderFlags.UseMachineKeyStore };
         }
 
         private static byte[] CreateSelfSignedCertificate()

@@ -115,9 +115,7 @@ namespace Melledor.StreamingServer
       {
           Program.Trace(System.Diagnostics.TraceLevel.Error, "Failed to send notification mail : 0x{0:X}", e.Error.HResult);
       }
-      // Mono clears the client's busy state only after this handler returns, so the next send
-      // starts from the thread pool.
-      System.Threading.ThreadPool.QueueUserWorkItem(state => Globals.MyLock(_sendList,
+      Globals.MyLock(_sendList,
           "_sendList",
           () =>
           {
@@ -126,27 +124,18 @@ namespace Melledor.StreamingServer
                   // The finished message is disposed here; the queue head stays in place while its
                   // send is running.
                   _sendList.Dequeue().Dispose();
-                  while (_sendList.Count > 0)
+                  // Mono frees this client only after the handler returns, so the rest go out again
+                  // through Send, in order, on a fresh client.
+                  var rest = _sendList.ToArray();
+                  _sendList.Clear();
+                  foreach (var mailMessage in rest)
                   {
-                      try
-                      {
-                          // Returns on the first send that starts; messages whose send throws at
-                          // once are traced, dropped and disposed.
-                          smtpClient.SendAsync(_sendList.Peek(), smtpClient);
-                          return;
-                      }
-                      catch (System.Exception x)
-                      {
-                          Program.Trace(System.Diagnostics.TraceLevel.Error, "Failed to send mail : 0x{0:X}", x.HResult);
-                          _sendList.Dequeue().Dispose();
-                      }
+                      Send(mailMessage);
                   }
               }
-              // Reached only when the queue is empty, so the handler is detached and the next Send
-              // builds a fresh client.
               smtpClient.SendCompleted -= smtpClient_SendCompleted;
               smtpClient = null;
-          }));
+          });
     }
 
     /// <summary>

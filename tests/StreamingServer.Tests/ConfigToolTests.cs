@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.Comms.Common.VB20;
+using Melledor.StreamingServer.Properties;
 using StreamingServerConfig;
 using Xunit;
 using ToolSettings = StreamingServerConfig.ServerSettings;
@@ -240,10 +242,19 @@ namespace StreamingServer.Tests
             Click(form, 2, "buttonOK");
             Assert.Equal(thumbprint, new ToolSettings(_path).CertificateThumbprint);
 
+            // the server, set for SSL, finds the certificate with its private key
+            Settings.Default["CertificateThumbprint"] = thumbprint;
+            Settings.Default["PlayerConnections"] = SocketType.SSL;
+            Assert.True(Melledor.StreamingServer.Program.InitialiseCertificate());
+            Settings.Default["CertificateThumbprint"] = "";
+            Settings.Default["PlayerConnections"] = SocketType.Standard;
+
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
-            store.Remove(store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false)[0]);
+            X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false)[0];
+            store.Remove(certificate);
             store.Close();
+            new RSACryptoServiceProvider(FormMain.MonoKeyContainer(certificate)) { PersistKeyInCsp = false }.Clear();
         }
     }
 }

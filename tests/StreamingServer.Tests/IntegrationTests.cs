@@ -210,14 +210,17 @@ namespace StreamingServer.Tests
                 };
                 peer.ReceiveTimeout = 10000;
                 ConnectEncoder().Close();
-                while (next() != "localhost\0" + _name + "\0\u0001\0\u0001") { }   // after any snapshot of the stream offline
-                Assert.Equal("localhost\0" + _name + "\0\u0001\0\0", next());
+                string connected = "localhost\0" + _name + "\0\u0001\0\u0001", frame;
+                while (next() != connected) { }   // after any snapshot of the stream offline
+                while ((frame = next()) == connected) { }
+                Assert.Equal("localhost\0" + _name + "\0\u0001\0\0", frame);
             }
         }
 
         [Fact]
         public void ConnectAndDisconnectMailsStopAtTheDailyLimit()
         {
+            SmtpPeer.Subjects(_name, 0);   // the SMTP peer is up before the first mail
             ConnectEncoder().Close();
             SmtpPeer.Subjects(_name, 2);
             ConnectEncoder().Close();

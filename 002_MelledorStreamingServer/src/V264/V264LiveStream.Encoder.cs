@@ -47,6 +47,11 @@ namespace Melledor.StreamingServer.V264
                 encoder.Disconnected += EncoderDisconnected;
                 encoder.MessageReceived += EncoderMessageReceived;
                 mEncoder = encoder;
+                if (!ReferenceEquals(previous, encoder))
+                {
+                    // A new encoder has not been asked to start sending yet.
+                    mSentStartSendingMsg = false;
+                }
 
                 IPAddress address = encoder.IPEndPoint?.Address;
                 if (address != null && address.IsIPv4MappedToIPv6)
