@@ -25,6 +25,7 @@ namespace StreamingServer.Tests
         public void QueuedMailsAllReachTheSmtpServer()
         {
             string id = Guid.NewGuid().ToString("N");
+            SmtpPeer.Subjects(id, 0);   // the SMTP peer is up before the first mail
             MailQueue.Send("ops@example.com", "first " + id, "one");
             MailQueue.Send("ops@example.com", "second " + id, "two");
             Assert.Equal(new[] { "Subject: first " + id, "Subject: second " + id }, SmtpPeer.Subjects(id, 2));
