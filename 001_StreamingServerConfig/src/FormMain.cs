@@ -279,7 +279,10 @@ namespace StreamingServerConfig
             _settings.VProxyMulticastAddress = textBoxVProxyMulticastAddress.Text;
             _settings.VProxyMulticastPort = (int)numericVProxyMulticastport.Value;
 
-            _settings.StreamEvents = _settings.GetBase64StringFromStreamEventList(_streamEvents);
+            if (_streamEvents.Count > 0 || _settings.StreamEvents.Length > 0)
+            {
+                _settings.StreamEvents = _settings.GetBase64StringFromStreamEventList(_streamEvents);
+            }
             _settings.Save();
         }
 
@@ -720,7 +723,7 @@ namespace StreamingServerConfig
         private void btnStreamEventSwitchingDelete_Click(object sender, EventArgs e)
         {
             StreamEvent streamEvent = dataGridViewStreamEventSwitching.CurrentRow?.DataBoundItem as StreamEvent;
-            if (streamEvent != null)
+            if (streamEvent != null && MessageBox.Show(this, "Delete the selected rule?", Text, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
             {
                 _streamEvents.Remove(streamEvent);
             }

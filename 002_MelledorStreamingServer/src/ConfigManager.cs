@@ -546,6 +546,8 @@ namespace Melledor.StreamingServer
                     
                 }
 
+                // A stream the licence left CantRun stays so until StartAll finds it a licence.
+                bool cantRun = existingStream.StreamState == StreamState.CantRun;
                 try
                 {
                     existingStream.Stop();
@@ -592,7 +594,10 @@ namespace Melledor.StreamingServer
 
                 try
                 {
-                    stream.Start();
+                    if (cantRun)
+                        stream.StreamState = StreamState.CantRun;
+                    else
+                        stream.Start();
                 }
                 catch
                 {

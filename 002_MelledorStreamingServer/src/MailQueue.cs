@@ -86,8 +86,8 @@ namespace Melledor.StreamingServer
                             smtpClient.EnableSsl = true;
                         }
                         smtpClient.SendCompleted += smtpClient_SendCompleted;
-                        // The client is passed as user state so the completion handler can reuse
-                        // it for the rest of the queue.
+                        // The client is passed as user state so the completion handler can detach
+                        // it once its message is done.
                         smtpClient.SendAsync(mailMessage, smtpClient);
                     }
                     catch (System.Exception x)

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Melledor.Common;
 using Melledor.StreamingServer.CommsMessages;
 using Melledor.StreamingServer.CommsMessages.Client;
+using Melledor.StreamingServer.Communication;
 using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.V264;
 
@@ -44,8 +42,7 @@ namespace Melledor.StreamingServer
 
         private Socket _socket;
         private X509Certificate2 _certificate;
-        private System.IO.Stream _stream;
-        private object _sendLock = new object();
+        private FramedStream _stream;
         private object _stateLock = new object();
         private AutoResetEvent _runEvent = new AutoResetEvent(false);
         private volatile bool _running;
@@ -78,8 +75,6 @@ namespace Melledor.StreamingServer
         public Stream Stream { get; private set; }
         public string StreamName { get; private set; }
         public bool RequestedDefaultChannel { get; private set; }
-        public uint LastRecvTimestamp { get; private set; }
-        public uint LastPlayedTimestamp { get; private set; }
 
         #endregion
 
@@ -89,17 +84,7 @@ namespace Melledor.StreamingServer
         {
             try
             {
-                _socket.NoDelay = Settings.Default.NoDelay;
-                if (_certificate != null)
-                {
-                    MySSLStream ssl = new MySSLStream(new NetworkStream(_socket, true), false, this);
-                    ssl.AuthenticateAsServer(_certificate, false, GetSslProtocols(), false);
-                    _stream = ssl;
-                }
-                else
-                {
-                    _stream = new NetworkStream(_socket, true);
-                }
+                _stream = new FramedStream(_socket, _certificate, this);
                 _running = true;
             }
             catch (Exception e)
@@ -112,15 +97,6 @@ namespace Melledor.StreamingServer
             Program.Trace(TraceLevel.Info, "P#(0x{0}) Connected {1}{2}", ShortId, RemoteEndPoint, IsSSL ? " (SSL)" : "");
             new Thread(ReadThread) { IsBackground = true, Name = "Player read " + ShortId }.Start();
             new Thread(RunThread) { IsBackground = true, Name = "Player run " + ShortId }.Start();
-        }
-
-        internal static SslProtocols GetSslProtocols()
-        {
-            SslProtocols protocols = SslProtocols.None;
-            if (Settings.Default.AllowTLS10) protocols |= SslProtocols.Tls;
-            if (Settings.Default.AllowTLS11) protocols |= SslProtocols.Tls11;
-            if (Settings.Default.AllowTLS12) protocols |= SslProtocols.Tls12;
-            return protocols;
         }
 
         /// <summary>
@@ -172,14 +148,7 @@ namespace Melledor.StreamingServer
 
             try
             {
-                byte[] data = msg.RawData;
-                byte[] frame = new byte[4 + data.Length];
-                Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(data.Length)), 0, frame, 0, 4);
-                Buffer.BlockCopy(data, 0, frame, 4, data.Length);
-                Globals.MyLock(_sendLock, "_sendLock", delegate
-                {
-                    _stream.Write(frame, 0, frame.Length);
-                });
+                _stream.Write(msg);
                 if (DailyTraceSwitch.Instance.Level >= DailyTraceSwitch.SWITCH_LEVEL.SWITCH_LEVEL_4_CLIENTINOUT && Settings.Default.PlayerLogs)
                 {
                     Program.Trace("P#(0x{0}) S->P: {1}", ShortId, msg.ToString());
@@ -213,23 +182,9 @@ namespace Melledor.StreamingServer
         {
             try
             {
-                byte[] lengthBytes = new byte[4];
-                int maxLength = Settings.Default.MaxMessageSizeMB * 1024 * 1024;
                 while (_running)
                 {
-                    ReadExactly(lengthBytes);
-                    int length = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(lengthBytes, 0));
-                    if (length == 0)
-                        continue;
-                    if (length < 0 || length > maxLength)
-                    {
-                        Program.Trace(TraceLevel.Warning, "P#(0x{0}) Message length {1} out of range, closing", ShortId, length);
-                        break;
-                    }
-                    byte[] data = new byte[length];
-                    ReadExactly(data);
-
-                    Comms_CommsMsg msg = ServerMsg.ClientCreate(data);
+                    Comms_CommsMsg msg = ServerMsg.ClientCreate(_stream.Read());
                     if (msg != null)
                     {
                         if (DailyTraceSwitch.Instance.Level >= DailyTraceSwitch.SWITCH_LEVEL.SWITCH_LEVEL_4_CLIENTINOUT && Settings.Default.PlayerLogs)
@@ -246,18 +201,6 @@ namespace Melledor.StreamingServer
                     Program.Trace(TraceLevel.Verbose, "P#(0x{0}) Read: {1}", ShortId, e.Message);
             }
             Stop();
-        }
-
-        private void ReadExactly(byte[] buffer)
-        {
-            int offset = 0;
-            while (offset < buffer.Length)
-            {
-                int read = _stream.Read(buffer, offset, buffer.Length - offset);
-                if (read <= 0)
-                    throw new EndOfStreamException("Player closed the connection");
-                offset += read;
-            }
         }
 
         private void ProcessMessage(Comms_CommsMsg msg)
@@ -294,10 +237,6 @@ namespace Melledor.StreamingServer
                     break;
                 case ClientMsgType.STOP_STREAMING_MSG:
                     _streaming = false;
-                    break;
-                case ClientMsgType.PLAYER_REPORT_MSG:
-                    LastRecvTimestamp = ((Comms_PlayerReportMsg)msg).LastRecvTimestamp;
-                    LastPlayedTimestamp = ((Comms_PlayerReportMsg)msg).LastPlayedTimestamp;
                     break;
                 case ClientMsgType.INTRA_REQUEST_MSG:
                     Stream stream = Stream;

@@ -196,11 +196,12 @@ namespace Melledor.StreamingServer
         private uint _emailsToday;
 
         /// <summary>
-        /// Counts a notification mail against today's MaxDailyEmailsPerStream; false once they are
-        /// used up.
+        /// Counts a notification mail against today's MaxDailyEmailsPerStream (0: no limit); false
+        /// once they are used up.
         /// </summary>
         private bool TakeDailyEmail()
         {
+            uint max = Properties.Settings.Default.MaxDailyEmailsPerStream;
             bool allowed = Globals.MyLockToReturn(_objectLock, "_objectLock", () =>
             {
                 if (_emailDay != DateTime.Today)
@@ -208,7 +209,7 @@ namespace Melledor.StreamingServer
                     _emailDay = DateTime.Today;
                     _emailsToday = 0;
                 }
-                return _emailsToday < Properties.Settings.Default.MaxDailyEmailsPerStream && ++_emailsToday > 0;
+                return (max == 0 || _emailsToday < max) && ++_emailsToday > 0;
             });
             if (!allowed)
             {

@@ -26,7 +26,7 @@ namespace Stubs
         public void Start()
         {
             _listener.Start();
-            new Thread(() => { while (true) { var c = _listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
+            new Thread(() => { while (true) { var c = _listener.AcceptTcpClient(); new Thread(() => { try { Serve(c); } catch (IOException) { } }) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
         }
 
         private void Serve(TcpClient client)
@@ -47,7 +47,9 @@ namespace Stubs
                         while ((line = reader.ReadLine()) != null && line != ".")
                             mail.AppendLine(line.StartsWith("..") ? line.Substring(1) : line);
                         string file = Path.Combine(_dir, string.Format("mail_{0}.eml", Interlocked.Increment(ref _count)));
-                        File.WriteAllText(file, mail.ToString());
+                        string part = Path.GetTempFileName();   // whole mails only appear in the folder
+                        File.WriteAllText(part, mail.ToString());
+                        File.Move(part, file);
                         Console.WriteLine("mail written to {0}", file);
                         writer.WriteLine("250 OK");
                     }

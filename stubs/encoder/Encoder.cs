@@ -68,7 +68,8 @@ namespace Stubs
             Send(new byte[] { 1, 1, 1, 2 }, Int(640), Int(480), Int(40));
             Send(new byte[] { 8, 0, 1 }, Int(_siInit.Length), _siInit);
             if (now) _sending.Set();
-            new Thread(SendVideo) { IsBackground = true }.Start();
+            // A send on a closed connection ends the video; the read below reports the close.
+            new Thread(() => { try { SendVideo(); } catch (Exception) { } }) { IsBackground = true }.Start();
 
             try
             {

@@ -58,12 +58,12 @@ namespace StreamingServer.Tests
             return errors.GetError(Get<Control>(form, name));
         }
 
-        /// <summary> Fills the next dialog the tool opens and presses its OK. </summary>
+        /// <summary> Fills the next dialog (or message box) the tool opens and presses its OK. </summary>
         private static void Answer(Action<Form> fill)
         {
             _idle = (sender, e) =>
             {
-                Form dialog = Application.OpenForms.OfType<DialogForm>().FirstOrDefault();
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 if (dialog != null)
                 {
                     Application.Idle -= _idle;
@@ -210,6 +210,7 @@ namespace StreamingServer.Tests
             Answer(dialog => Get<TextBox>(dialog, "textBoxUser").Text = "bob");
             Click(form, 15, "btnStreamEventSwitchingEdit");
             grid.CurrentCell = grid.Rows[1].Cells["User"];
+            Answer(dialog => { });
             Click(form, 15, "btnStreamEventSwitchingDelete");
             Click(form, 15, "buttonOK");
 

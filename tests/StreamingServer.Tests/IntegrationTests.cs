@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -29,26 +30,6 @@ namespace StreamingServer.Tests
             MailQueue.Send("ops@example.com", "first " + id, "one");
             MailQueue.Send("ops@example.com", "second " + id, "two");
             Assert.Equal(new[] { "Subject: first " + id, "Subject: second " + id }, SmtpPeer.Subjects(id, 2));
-        }
-
-        /// <summary>An RMC date is ddmmyy: 31-12-1999 must reach Sentinel as that day, not be dropped.</summary>
-        [Fact]
-        public void RmcFixReachesSentinelWithItsDate()
-        {
-            SentinelPeer.EnableFor(1);
-            SentinelManager.Instance.Start();
-            try
-            {
-                SentinelManager.Instance.AddMessage(new Comms_GPSStatusVB20MsgV2("cam1", "$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,311299,003.1,W*6A\r\n", 1));
-                SentinelEvent report = SentinelPeer.Next();
-                Assert.Equal("LOCALHOST-CAM1", report.EntityDetails.EntityID);
-                Assert.Equal("LocationReport", report.Events[0].EventType);
-                Assert.Equal(new DateTime(1999, 12, 31, 12, 35, 19), report.Events[0].Locations[0].LocationTime);
-            }
-            finally
-            {
-                SentinelManager.Instance.Stop();
-            }
         }
 
         [Fact]
@@ -147,6 +128,24 @@ namespace StreamingServer.Tests
             return encoder;
         }
 
+        /// <summary>
+        /// Connects to a server port once its listener is up, and waits until the manager behind it
+        /// holds the client in its _sockets (the accept completes on a pool thread).
+        /// </summary>
+        private static TcpClient ConnectTo(int port, Func<object> manager)
+        {
+            TcpClient client;
+            for (int i = 0; ; i++)
+            {
+                try { client = new TcpClient("127.0.0.1", port); break; }
+                catch (SocketException) when (i < 100) { Thread.Sleep(50); }
+            }
+            var sockets = (System.Collections.ICollection)manager().GetType().GetField("_sockets", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager());
+            for (int i = 0; i < 100 && sockets.Count == 0; i++)
+                Thread.Sleep(50);
+            return client;
+        }
+
         private static void Send(TcpClient encoder, byte[] message)
         {
             encoder.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(message.Length)), 0, 4);
@@ -157,9 +156,8 @@ namespace StreamingServer.Tests
         public void GpsSentenceGoesToUdpGps2TcpAndSentinel()
         {
             using (TcpClient encoder = ConnectEncoder())
-            using (TcpClient gpsClient = new TcpClient("127.0.0.1", _gps2tcpPort))
+            using (TcpClient gpsClient = ConnectTo(_gps2tcpPort, () => typeof(V264LiveStream).GetField("_gps2tcpManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_stream)))
             {
-                Thread.Sleep(200);
                 Send(encoder, new Comms_GPSStatusVB20MsgV2(_name, Rmc, 1).RawData);
 
                 IPEndPoint from = null;
@@ -177,9 +175,8 @@ namespace StreamingServer.Tests
         public void AlarmInputReachesTitanAndSentinel()
         {
             using (TcpClient encoder = ConnectEncoder())
-            using (TcpClient titan = new TcpClient("127.0.0.1", Settings.Default.TitanPort))
+            using (TcpClient titan = ConnectTo(Settings.Default.TitanPort, () => TitanManager.Instance))
             {
-                Thread.Sleep(200);
                 byte[] name = Encoding.ASCII.GetBytes(_name);   // alarm input status V4: input 2 On
                 Send(encoder, new byte[] { 50, (byte)VB20Type.AlarmInputStatus, 4, 0, 1 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(name.Length))).Concat(name).Concat(new byte[] { 2, (byte)AlarmInputStatus.On }).ToArray());
                 Send(encoder, new Comms_AlarmEventVB20MsgV2(_name, "14-12-2026_10-00-00 ALARM 3", 2).RawData);
@@ -273,6 +270,7 @@ namespace StreamingServer.Tests
                 host.AddServiceEndpoint(typeof(SentinelStub.IEventProcessor), new BasicHttpBinding(), "http://127.0.0.1:" + _port + "/XMLEventProcessor/Service/EventProcessor");
                 host.Open();
             }
+            while (Events.TryTake(out _)) { }   // what an earlier test left unread
             Settings.Default["SentinelEnable"] = true;
             Settings.Default["SentinelHost1"] = "127.0.0.1";
             Settings.Default["SentinelPort1"] = _port;

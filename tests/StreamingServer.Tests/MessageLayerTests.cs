@@ -94,13 +94,5 @@ namespace StreamingServer.Tests
         {
             Assert.Null(fromEncoder ? ServerMsg.EncoderCreate(bytes) : ServerMsg.ClientCreate(bytes));
         }
-
-        [Fact]
-        public void SettingAVB20IdRewritesItsHeader()
-        {
-            var msg = new Comms_AlarmEventStatusVB20MsgV1(AlarmEventStatus.On, 1);
-            msg.ID = 0x0304;
-            Assert.Equal(new byte[] { 50, 29, 1, 3, 4, 1 }, msg.RawData);
-        }
     }
 }

@@ -38,40 +38,23 @@ namespace StreamingServer.Tests
         }
 
         [Fact]
-        public void NoSpaceBelowMinimumStopsRecordingWithoutOverwrite()
-        {
-            string storage = NewStorage(false, int.MaxValue, 0);
-            string recording = NewRecording(storage, "a.v264", 0, DateTime.UtcNow);
-
-            Assert.False(Program.IsEnoughSpaceForRecording());
-            Assert.True(File.Exists(recording));
-            Directory.Delete(storage, true);
-        }
-
-        [Fact]
-        public void OverwriteDeletesTheOldestRecordingFirst()
-        {
-            string storage = NewStorage(true, 0, 0);
-            string oldest = NewRecording(storage, "old.v264", 200, DateTime.UtcNow.AddHours(-2));
-            string newest = NewRecording(storage, "new.v264", 0, DateTime.UtcNow.AddHours(-1));
-            Program.LocalSettings.MinimumFreeDiskSpaceMB = (int)(new DriveInfo(storage).AvailableFreeSpace / (1024 * 1024)) + 100;
-
-            Assert.True(Program.IsEnoughSpaceForRecording());
-            Assert.False(File.Exists(oldest));
-            Assert.True(File.Exists(newest));
-            Directory.Delete(storage, true);
-        }
-
-        [Fact]
-        public void RecordingsOlderThanTheRetentionPeriodGo()
+        public void BelowTheMinimumOnlyOverwritingFreesSpaceOldestFirstAndExpiredRecordingsGo()
         {
             string storage = NewStorage(false, 0, 2);
             string expired = NewRecording(storage, "expired.v264", 0, DateTime.UtcNow.AddDays(-3));
-            string kept = NewRecording(storage, "kept.v264", 0, DateTime.UtcNow.AddDays(-1));
+            string oldest = NewRecording(storage, "old.v264", 16, DateTime.UtcNow.AddHours(-2));
+            string newest = NewRecording(storage, "new.v264", 0, DateTime.UtcNow.AddHours(-1));
+            // Short of the minimum until the 16 MB recording goes.
+            Program.LocalSettings.MinimumFreeDiskSpaceMB = (int)(new DriveInfo(storage).AvailableFreeSpace / (1024 * 1024)) + 8;
 
-            Assert.True(Program.IsEnoughSpaceForRecording());
+            Assert.False(Program.IsEnoughSpaceForRecording());
             Assert.False(File.Exists(expired));
-            Assert.True(File.Exists(kept));
+            Assert.True(File.Exists(oldest));
+
+            Program.LocalSettings.OverwriteOldestRecordings = true;
+            Assert.True(Program.IsEnoughSpaceForRecording());
+            Assert.False(File.Exists(oldest));
+            Assert.True(File.Exists(newest));
             Directory.Delete(storage, true);
         }
 

@@ -90,6 +90,10 @@ namespace StreamingServer.Tests
                 Assert.Contains(stream.Guid + ",Telnet cam,0,0,0", replies[1].Split('|'));
                 Assert.Equal("ERR|NOAVAILABLELICENCE", replies[2]);
                 Assert.Equal("ERR|INVALIDENCODERID", replies[3]);
+
+                stream.StreamState = StreamState.CantRun;   // as StartAll leaves a stream without a licence
+                Assert.Equal("OK", Session("LOGIN|" + _admin + "|pw", "ENCODERUPDATENAME|" + stream.Guid + "|Renamed cam")[1]);
+                Assert.Equal(StreamState.CantRun, ConfigManager.Instance().GetStreams().Single(s => s.Guid == stream.Guid).StreamState);
             }
             finally
             {

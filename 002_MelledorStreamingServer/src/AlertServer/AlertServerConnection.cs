@@ -1,10 +1,9 @@
 using System;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Melledor.StreamingServer.CommsMessages.AlertServer;
+using Melledor.StreamingServer.Communication;
 using Melledor.StreamingServer.Properties;
 
 namespace Melledor.StreamingServer.AlertServer
@@ -23,8 +22,7 @@ namespace Melledor.StreamingServer.AlertServer
         private Thread _thread = null;
         private ManualResetEvent _stopEvent = new ManualResetEvent(false);
         private TcpClient _client = null;
-        private NetworkStream _networkStream = null;
-        private object _sendLock = new object();
+        private FramedStream _stream = null;
 
         public event EventHandler Connected = delegate { };
         public event EventHandler Disconnected = delegate { };
@@ -79,27 +77,21 @@ namespace Melledor.StreamingServer.AlertServer
         /// </summary>
         public void SendMessage(Comms_AlertServerMsg msg)
         {
-            NetworkStream networkStream = _networkStream;
-            if (msg == null || networkStream == null)
+            FramedStream stream = _stream;
+            if (msg == null || stream == null)
             {
                 return;
             }
 
-            Globals.MyLock(_sendLock, "_sendLock", () =>
+            try
             {
-                try
-                {
-                    byte[] frame = new byte[4 + msg.RawData.Length];
-                    Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(msg.RawData.Length)), 0, frame, 0, 4);
-                    Buffer.BlockCopy(msg.RawData, 0, frame, 4, msg.RawData.Length);
-                    networkStream.Write(frame, 0, frame.Length);
-                }
-                catch (Exception e)
-                {
-                    Program.Trace(TraceLevel.Warning, "Alert Server send failed: {0}", e.Message);
-                    networkStream.Close();
-                }
-            });
+                stream.Write(msg);
+            }
+            catch (Exception e)
+            {
+                Program.Trace(TraceLevel.Warning, "Alert Server send failed: {0}", e.Message);
+                stream.Close();
+            }
         }
 
         private void Run()
@@ -117,24 +109,16 @@ namespace Melledor.StreamingServer.AlertServer
                     }
                     client.SendTimeout = timeoutMs;
                     _client = client;
-                    _networkStream = client.GetStream();
+                    _stream = new FramedStream(client.Client, null, null);
                     Program.Trace(TraceLevel.Info, "Alert Server {0}:{1} connected", Settings.Default.AlertServerHost, Settings.Default.AlertServerPort);
                     Connected(this, EventArgs.Empty);
 
                     while (true)
                     {
-                        int length = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(Read(4), 0));
-                        if (length < 0 || length > Settings.Default.MaxMessageSizeMB * 1024 * 1024)
+                        Comms_AlertServerMsg msg = ServerMsg.ClientCreate(_stream.Read()) as Comms_AlertServerMsg;
+                        if (msg != null)
                         {
-                            throw new InvalidDataException("message length " + length);
-                        }
-                        if (length > 0)
-                        {
-                            Comms_AlertServerMsg msg = ServerMsg.ClientCreate(Read(length)) as Comms_AlertServerMsg;
-                            if (msg != null)
-                            {
-                                PlayerConnectionManager.Instance.SendAlertServerMessage(msg);
-                            }
+                            PlayerConnectionManager.Instance.SendAlertServerMessage(msg);
                         }
                     }
                 }
@@ -145,31 +129,15 @@ namespace Melledor.StreamingServer.AlertServer
                 finally
                 {
                     client.Close();
-                    if (_networkStream != null)
+                    if (_stream != null)
                     {
-                        _networkStream = null;
+                        _stream = null;
                         _client = null;
                         Disconnected(this, EventArgs.Empty);
                     }
                 }
             }
             while (!_stopEvent.WaitOne(timeoutMs));
-        }
-
-        private byte[] Read(int count)
-        {
-            byte[] buffer = new byte[count];
-            int offset = 0;
-            while (offset < count)
-            {
-                int read = _networkStream.Read(buffer, offset, count - offset);
-                if (read == 0)
-                {
-                    throw new EndOfStreamException("closed by the Alert Server");
-                }
-                offset += read;
-            }
-            return buffer;
         }
     }
 }

@@ -1,3 +1,7 @@
+using System.IO;
+using System.Net;
+using System.Text;
+
 namespace Melledor.StreamingServer.CommsMessages
 {
     /// <summary>
@@ -31,6 +35,22 @@ namespace Melledor.StreamingServer.CommsMessages
 
         protected virtual void ReadData()
         {
+        }
+
+        /// <summary>
+        /// [int32 big-endian length][ASCII]; a length of zero or less is an empty string.
+        /// </summary>
+        protected static string ReadString(BinaryReader reader)
+        {
+            int length = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+            return length > 0 ? Encoding.ASCII.GetString(reader.ReadBytes(length)) : string.Empty;
+        }
+
+        protected static void WriteString(BinaryWriter writer, string value)
+        {
+            value = value ?? string.Empty;
+            writer.Write(IPAddress.HostToNetworkOrder(value.Length));
+            writer.Write(Encoding.ASCII.GetBytes(value));
         }
 
         public override string ToString()

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
-using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Melledor.StreamingServer.Properties;
+using Melledor.StreamingServer.V264;
 
 namespace Melledor.StreamingServer.Communication
 {
@@ -17,8 +17,8 @@ namespace Melledor.StreamingServer.Communication
     {
         private static readonly ConnectionManager _instance = new ConnectionManager();
 
-        private PlayerListener _playerListener;
-        private PlayerListener _securePlayerListener;
+        private V264EncoderListener _playerListener;
+        private V264EncoderListener _securePlayerListener;
 
         /// <summary>
         /// Raised when a stream's snapshot or signal strength support changes.
@@ -39,14 +39,14 @@ namespace Melledor.StreamingServer.Communication
             SocketType playerConnections = Settings.Default.PlayerConnections;
             if (playerConnections != SocketType.SSL)
             {
-                _playerListener = new PlayerListener(Settings.Default.PlayerPort, null);
+                _playerListener = new V264EncoderListener(Settings.Default.PlayerPort, null, AddPlayer);
                 _playerListener.Start();
             }
             if (playerConnections == SocketType.SSL || playerConnections == SocketType.Both)
             {
                 if (Program.ServerLicence.AllowSSL && Program.Certificate != null)
                 {
-                    _securePlayerListener = new PlayerListener(Settings.Default.PlayerSecurePort, Program.Certificate);
+                    _securePlayerListener = new V264EncoderListener(Settings.Default.PlayerSecurePort, Program.Certificate, AddPlayer);
                     _securePlayerListener.Start();
                 }
                 else
@@ -75,66 +75,24 @@ namespace Melledor.StreamingServer.Communication
         {
             StreamCapabilitiesChangedEvent(stream);
         }
-    }
 
-    /// <summary>
-    /// Accepts player sockets on one port (IPv4 and IPv6); with a certificate each connection is
-    /// SSL.
-    /// </summary>
-    internal class PlayerListener
-    {
-        private TcpListener _listener;
-        private X509Certificate2 _certificate;
-
-        public PlayerListener(int port, X509Certificate2 certificate)
+        /// <summary>
+        /// Each accepted player socket becomes a PlayerConnection; its SSL handshake runs on the
+        /// thread pool, so the listener goes on accepting.
+        /// </summary>
+        private static void AddPlayer(Socket socket, X509Certificate2 certificate)
         {
-            _listener = TcpListener.Create(port);
-            _certificate = certificate;
-        }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            _listener.Start();
-            Program.Trace(TraceLevel.Info, "Listening for players on port {0}{1}", Port, _certificate != null ? " (SSL)" : "");
-            new Thread(AcceptThread) { IsBackground = true, Name = "Player listener " + Port }.Start();
-        }
-
-        public void Stop()
-        {
-            _listener.Stop();
-        }
-
-        private void AcceptThread()
-        {
-            while (true)
+            ThreadPool.QueueUserWorkItem(delegate
             {
-                Socket socket;
                 try
                 {
-                    socket = _listener.AcceptSocket();
+                    PlayerConnectionManager.Instance.Add(new PlayerConnection(socket, certificate));
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    // Stop closes the listener.
-                    return;
+                    Program.Trace(TraceLevel.Warning, "Player connection failed: {0}", e.Message);
                 }
-                ThreadPool.QueueUserWorkItem(delegate
-                {
-                    try
-                    {
-                        PlayerConnectionManager.Instance.Add(new PlayerConnection(socket, _certificate));
-                    }
-                    catch (Exception e)
-                    {
-                        Program.Trace(TraceLevel.Warning, "Player connection failed: {0}", e.Message);
-                    }
-                });
-            }
+            });
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Melledor.StreamingServer.V264
         {
             Globals.MyLock(_lock, "_lock", () =>
             {
-                if (_initMsg == null || playerConnection.User == null || !playerConnection.User.AllowAudioOutput)
+                if (_initMsg == null)
                 {
                     SendToPlayer(playerConnection, new Comms_PTTStatusMsg(PTTStatus.Unavailable));
                 }

@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Melledor.StreamingServer.CommsMessages;
+using Melledor.StreamingServer.Communication;
 using Melledor.StreamingServer.CommsMessages.Encoder;
 using Melledor.StreamingServer.CommsMessages.Encoder.UDP;
 using Melledor.StreamingServer.Properties;
@@ -27,8 +27,7 @@ namespace Melledor.StreamingServer.V264
 
         private readonly Socket _socket;
         private readonly X509Certificate2 _certificate;
-        private readonly object _sendLock = new object();
-        private System.IO.Stream _stream;
+        private FramedStream _stream;
         private volatile bool _running;
         private Timer _reportTimer;
         private V264LiveStream _liveStream;
@@ -90,13 +89,7 @@ namespace Melledor.StreamingServer.V264
             }
             try
             {
-                byte[] frame = new byte[4 + msg.RawData.Length];
-                Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(msg.RawData.Length)), 0, frame, 0, 4);
-                Buffer.BlockCopy(msg.RawData, 0, frame, 4, msg.RawData.Length);
-                lock (_sendLock)
-                {
-                    _stream.Write(frame, 0, frame.Length);
-                }
+                _stream.Write(msg);
             }
             catch (Exception e)
             {
@@ -118,35 +111,10 @@ namespace Melledor.StreamingServer.V264
             try
             {
                 _socket.ReceiveTimeout = Settings.Default.EncoderTimeoutSeconds * 1000;
-                System.IO.Stream stream = new NetworkStream(_socket, true);
-                if (_certificate != null)
+                _stream = new FramedStream(_socket, _certificate, this);
+                while (_running)
                 {
-                    MySSLStream sslStream = new MySSLStream(stream, false, this);
-                    sslStream.AuthenticateAsServer(_certificate, false, AllowedProtocols(), false);
-                    stream = sslStream;
-                }
-                _stream = stream;
-
-                long maxLength = (long)Settings.Default.MaxMessageSizeMB * 1024 * 1024;
-                byte[] header = new byte[4];
-                while (_running && ReadFully(header))
-                {
-                    int length = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(header, 0));
-                    if (length == 0)
-                    {
-                        continue;
-                    }
-                    if (length < 0 || length > maxLength)
-                    {
-                        Program.Trace(TraceLevel.Warning, "E#(0x{0} {1}) Message length {2} out of bounds, closing", ShortId, StreamName, length);
-                        break;
-                    }
-                    byte[] body = new byte[length];
-                    if (!ReadFully(body))
-                    {
-                        break;
-                    }
-                    Comms_CommsMsg msg = ServerMsg.EncoderCreate(body);
+                    Comms_CommsMsg msg = ServerMsg.EncoderCreate(_stream.Read());
                     if (msg != null && !Process(msg))
                     {
                         break;
@@ -285,30 +253,6 @@ namespace Melledor.StreamingServer.V264
                 _lastReportTickCount = Environment.TickCount;
                 SendMessage(new Comms_StatusReportMsg(_lastHeartbeatTimestamp));
             }
-        }
-
-        private bool ReadFully(byte[] buffer)
-        {
-            int read = 0;
-            while (read < buffer.Length)
-            {
-                int n = _stream.Read(buffer, read, buffer.Length - read);
-                if (n <= 0)
-                {
-                    return false;
-                }
-                read += n;
-            }
-            return true;
-        }
-
-        private static SslProtocols AllowedProtocols()
-        {
-            SslProtocols protocols = SslProtocols.None;
-            if (Settings.Default.AllowTLS10) protocols |= SslProtocols.Tls;
-            if (Settings.Default.AllowTLS11) protocols |= SslProtocols.Tls11;
-            if (Settings.Default.AllowTLS12) protocols |= SslProtocols.Tls12;
-            return protocols;
         }
     }
 }

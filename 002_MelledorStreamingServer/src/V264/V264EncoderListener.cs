@@ -9,12 +9,14 @@ namespace Melledor.StreamingServer.V264
 {
     /// <summary>
     /// Accepts encoders on one port (IPv4 and IPv6) and hands each socket to a
-    /// V264EncoderConnection, secured with the certificate when one is given.
+    /// V264EncoderConnection, secured with the certificate when one is given; the player ports
+    /// hand their sockets to their own handler instead.
     /// </summary>
     internal class V264EncoderListener
     {
         private readonly int _port;
         private readonly X509Certificate2 _certificate;
+        private readonly Action<Socket, X509Certificate2> _accepted;
         private Socket _listener;
 
         public V264EncoderListener(int port)
@@ -23,9 +25,15 @@ namespace Melledor.StreamingServer.V264
         }
 
         public V264EncoderListener(int port, X509Certificate2 certificate)
+            : this(port, certificate, null)
+        {
+        }
+
+        public V264EncoderListener(int port, X509Certificate2 certificate, Action<Socket, X509Certificate2> accepted)
         {
             _port = port;
             _certificate = certificate;
+            _accepted = accepted;
         }
 
         public void Start()
@@ -43,7 +51,7 @@ namespace Melledor.StreamingServer.V264
             }
             _listener.Listen(100);
             _listener.BeginAccept(OnAccept, _listener);
-            Program.Trace(TraceLevel.Info, "Encoder listener started on port {0}{1}", _port, _certificate != null ? " (SSL)" : "");
+            Program.Trace(TraceLevel.Info, "{0} listener started on port {1}{2}", _accepted == null ? "Encoder" : "Player", _port, _certificate != null ? " (SSL)" : "");
         }
 
         public void Stop()
@@ -73,6 +81,11 @@ namespace Melledor.StreamingServer.V264
             catch (Exception) { }
 
             socket.NoDelay = Settings.Default.NoDelay;
+            if (_accepted != null)
+            {
+                _accepted(socket, _certificate);
+                return;
+            }
             new V264EncoderConnection(socket, _certificate).Start();
         }
     }

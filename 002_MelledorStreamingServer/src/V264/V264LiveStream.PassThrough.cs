@@ -62,7 +62,6 @@ namespace Melledor.StreamingServer.V264
 
                 case PassthroughType.ProfileChange:
                 case PassthroughType.ProfileOptions:
-                case PassthroughType.DataSaver:
                     if (user.AllowProfile)
                     {
                         msgToSend = msg;
@@ -280,15 +279,6 @@ namespace Melledor.StreamingServer.V264
                 {
                 }
             }
-        }
-
-        /// <summary>
-        /// Sends an encoder message to the streaming and pass-through players of this stream that
-        /// pass the optional permission check.
-        /// </summary>
-        private void SentToStreamingConnectionsIf(Comms_CommsMsg msg, User.PermissionCheck permissionCheck)
-        {
-            PlayerConnectionManager.Instance.SendMessageFromStream(this, msg, true, false, true, permissionCheck);
         }
     }
 }

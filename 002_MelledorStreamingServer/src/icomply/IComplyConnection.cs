@@ -560,6 +560,9 @@ namespace Melledor.StreamingServer.icomply
                                 }
                                 finally
                                 {
+                                    // The keep-alive waits each hold a pool thread; they must not outlive the context disposed below
+                                    context.KeepAliveSendHandle?.Unregister(null);
+                                    context.KeepAliveReceiveHandle?.Unregister(null);
                                     Globals.MyLock(_connectioncontextLock, "_connectioncontextLock", () =>
                                     {
                                         _connectioncontext = null; // Make the connectioncontext no longer visible

@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Text;
 
 namespace Melledor.StreamingServer.CommsMessages.AlertServer
 {
@@ -27,11 +25,8 @@ namespace Melledor.StreamingServer.CommsMessages.AlertServer
             BinaryWriter bw = new BinaryWriter(mem);
             bw.Write((byte)CommsMsgType.ALERT_SERVER_MSG);
             bw.Write(direction);
-            foreach (string value in new string[] { id ?? string.Empty, data ?? string.Empty })
-            {
-                bw.Write(IPAddress.HostToNetworkOrder(value.Length));
-                bw.Write(Encoding.ASCII.GetBytes(value));
-            }
+            WriteString(bw, id);
+            WriteString(bw, data);
             RawData = mem.ToArray();
         }
 
@@ -43,8 +38,8 @@ namespace Melledor.StreamingServer.CommsMessages.AlertServer
         {
             BinaryReader br = new BinaryReader(new MemoryStream(RawData, 1, RawData.Length - 1));
             Direction = br.ReadByte();
-            Id = Encoding.ASCII.GetString(br.ReadBytes(IPAddress.NetworkToHostOrder(br.ReadInt32())));
-            Data = Encoding.ASCII.GetString(br.ReadBytes(IPAddress.NetworkToHostOrder(br.ReadInt32())));
+            Id = ReadString(br);
+            Data = ReadString(br);
         }
 
         public override string ToString()

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Text;
 
 namespace Melledor.StreamingServer.CommsMessages.PassThrough
 {
@@ -122,19 +121,6 @@ namespace Melledor.StreamingServer.CommsMessages.PassThrough
                     Auxiliaries[i] = new Auxiliary(r.ReadByte(), ReadString(r));
                 }
             }
-        }
-
-        private static string ReadString(BinaryReader r)
-        {
-            int length = IPAddress.NetworkToHostOrder(r.ReadInt32());
-            return length > 0 ? Encoding.ASCII.GetString(r.ReadBytes(length)) : string.Empty;
-        }
-
-        private static void WriteString(BinaryWriter w, string value)
-        {
-            value = value ?? string.Empty;
-            w.Write(IPAddress.HostToNetworkOrder(value.Length));
-            w.Write(Encoding.ASCII.GetBytes(value));
         }
 
         public override string ToString()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text;
 
 namespace Melledor.StreamingServer.CommsMessages.VB20
 {
@@ -57,22 +56,6 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
         protected BinaryReader PayloadReader()
         {
             return new BinaryReader(new MemoryStream(RawData, 5, RawData.Length - 5));
-        }
-
-        /// <summary>
-        /// [int32 big-endian length][ASCII]; a length of zero or less is an empty string.
-        /// </summary>
-        protected static string ReadString(BinaryReader reader)
-        {
-            int length = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-            return length > 0 ? Encoding.ASCII.GetString(reader.ReadBytes(length)) : string.Empty;
-        }
-
-        protected static void WriteString(BinaryWriter writer, string value)
-        {
-            value = value ?? string.Empty;
-            writer.Write(IPAddress.HostToNetworkOrder(value.Length));
-            writer.Write(Encoding.ASCII.GetBytes(value));
         }
 
         /// <summary>
