@@ -1468,6 +1468,7 @@ namespace Melledor.StreamingServer
         {
             mStreams.Clear();
             mUsers.Clear();
+            mUnknownEncoders.Clear();
 
             mConfigFileName = GetConfigFileName();
             InternalLoadOfData(mConfigFileName, ref mStreams, ref mUsers, ref mUnknownEncoders, true, true);

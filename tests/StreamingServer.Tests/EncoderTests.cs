@@ -192,6 +192,12 @@ namespace StreamingServer.Tests
                 Assert.True(ClosedByServer(encoder));
             }
             Assert.Contains(unknown, ((ICoreStreamingServer)_core).GetUnknownEncoders());
+            // Still there, once, after a save and a restart.
+            ((ICoreStreamingServer)_core).Save();
+            _core.Stop();
+            _core.Start();
+            var recorded = (System.Collections.Generic.List<string>)typeof(ConfigManager).GetField("mUnknownEncoders", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ConfigManager.Instance());
+            Assert.Single(recorded, unknown);
         }
 
         [Fact]
