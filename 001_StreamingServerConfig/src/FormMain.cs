@@ -549,9 +549,19 @@ namespace StreamingServerConfig
             Directory.CreateDirectory(folder);
             try
             {
-                RunProcess("openssl", "req -x509 -newkey rsa:2048 -nodes -days 3650 -subj \"/" + subject + "\" -keyout key.pem -out cert.pem", folder);
-                RunProcess("openssl", "pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", folder);
-                return File.ReadAllBytes(Path.Combine(folder, "cert.pfx"));
+                byte[] pfx;
+                RSAParameters key;
+                do
+                {
+                    RunProcess("openssl", "req -x509 -newkey rsa:2048 -nodes -days 3650 -subj \"/" + subject + "\" -keyout key.pem -out cert.pem", folder);
+                    RunProcess("openssl", "pkcs12 -export -inkey key.pem -in cert.pem -out cert.pfx -passout pass: -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", folder);
+                    pfx = File.ReadAllBytes(Path.Combine(folder, "cert.pfx"));
+                    key = ((RSA)new X509Certificate2(pfx, string.Empty, X509KeyStorageFlags.Exportable).PrivateKey).ExportParameters(true);
+                }
+                // Mono passes a stored key to BoringSSL with each value zero-padded to full length, which BoringSSL refuses:
+                // a key with a value starting with a zero byte would leave the stored certificate without its private key
+                while (new[] { key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ }.Any(value => value[0] == 0));
+                return pfx;
             }
             finally
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
@@ -58,20 +59,34 @@ namespace StreamingServer.Tests
             return errors.GetError(Get<Control>(form, name));
         }
 
-        /// <summary> Fills the next dialog (or message box) the tool opens and presses its OK. </summary>
-        private static void Answer(Action<Form> fill)
+        /// <summary>
+        /// Fills the dialog (or message box) that open makes the tool show, and presses its OK. A failure while filling
+        /// closes the dialog, so Mono's modal loop ends normally, and is thrown once the dialog is gone.
+        /// </summary>
+        private static void Answer(Action<Form> fill, Action open)
         {
+            ExceptionDispatchInfo failure = null;
             _idle = (sender, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 if (dialog != null)
                 {
                     Application.Idle -= _idle;
-                    fill(dialog);
-                    dialog.DialogResult = DialogResult.OK;
+                    try
+                    {
+                        fill(dialog);
+                        dialog.DialogResult = DialogResult.OK;
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ExceptionDispatchInfo.Capture(ex);
+                        dialog.DialogResult = DialogResult.Cancel;
+                    }
                 }
             };
             Application.Idle += _idle;
+            open();
+            failure?.Throw();
         }
 
         [Fact]
@@ -186,8 +201,7 @@ namespace StreamingServer.Tests
         public void ClientApplicationDialogSavesTheList()
         {
             FormMain form = Open();
-            Answer(dialog => Get<TextBox>(dialog, "textBoxNames").Lines = new[] { "Player A", " ", "Player B" });
-            Click(form, 5, "buttonEditClientAppNames");
+            Answer(dialog => Get<TextBox>(dialog, "textBoxNames").Lines = new[] { "Player A", " ", "Player B" }, () => Click(form, 5, "buttonEditClientAppNames"));
             Click(form, 5, "buttonOK");
             Assert.Equal(new[] { "Player A", "Player B" }, new ToolSettings(_path).ClientApplicationList);
         }
@@ -201,17 +215,13 @@ namespace StreamingServer.Tests
                 Get<TextBox>(dialog, "textBoxUser").Text = "alice";
                 Get<CheckBox>(dialog, "checkBoxCamera").Checked = true;
                 Get<NumericUpDown>(dialog, "numericCamera").Value = 2;
-            });
-            Click(form, 15, "btnStreamEventSwitchingAdd");
-            Answer(dialog => Get<TextBox>(dialog, "textBoxUser").Text = "carol");
-            Click(form, 15, "btnStreamEventSwitchingAdd");
+            }, () => Click(form, 15, "btnStreamEventSwitchingAdd"));
+            Answer(dialog => Get<TextBox>(dialog, "textBoxUser").Text = "carol", () => Click(form, 15, "btnStreamEventSwitchingAdd"));
             DataGridView grid = Get<DataGridView>(form, "dataGridViewStreamEventSwitching");
             grid.CurrentCell = grid.Rows[0].Cells["User"];
-            Answer(dialog => Get<TextBox>(dialog, "textBoxUser").Text = "bob");
-            Click(form, 15, "btnStreamEventSwitchingEdit");
+            Answer(dialog => Get<TextBox>(dialog, "textBoxUser").Text = "bob", () => Click(form, 15, "btnStreamEventSwitchingEdit"));
             grid.CurrentCell = grid.Rows[1].Cells["User"];
-            Answer(dialog => { });
-            Click(form, 15, "btnStreamEventSwitchingDelete");
+            Answer(dialog => { }, () => Click(form, 15, "btnStreamEventSwitchingDelete"));
             Click(form, 15, "buttonOK");
 
             ToolSettings settings = new ToolSettings(_path);
@@ -226,36 +236,42 @@ namespace StreamingServer.Tests
             FormMain form = Open();
             Click(form, 2, "buttonCreateSelfSignedCert");
             string thumbprint = Get<Label>(form, "labelCertificateValue").Text;
-            Assert.Equal(Environment.MachineName, Get<Label>(form, "labelIssuedToValue").Text);
-            Click(form, 2, "buttonOK");
-            Assert.Equal(thumbprint, new ToolSettings(_path).CertificateThumbprint);
-
-            form = Open();
-            CheckBox choose = Get<CheckBox>(form, "checkBoxSecureSockets");
-            choose.Checked = false;
-            Assert.Equal("", Get<Label>(form, "labelCertificateValue").Text);
-            Answer(dialog =>
+            try
             {
-                ListBox list = Get<ListBox>(dialog, "listBoxCertificates");
-                list.SelectedItem = list.Items.Cast<string>().First(item => item.StartsWith(thumbprint));
-            });
-            choose.Checked = true;
-            Click(form, 2, "buttonOK");
-            Assert.Equal(thumbprint, new ToolSettings(_path).CertificateThumbprint);
+                Assert.Equal(Environment.MachineName, Get<Label>(form, "labelIssuedToValue").Text);
+                Click(form, 2, "buttonOK");
+                Assert.Equal(thumbprint, new ToolSettings(_path).CertificateThumbprint);
 
-            // the server, set for SSL, finds the certificate with its private key
-            Settings.Default["CertificateThumbprint"] = thumbprint;
-            Settings.Default["PlayerConnections"] = SocketType.SSL;
-            Assert.True(Melledor.StreamingServer.Program.InitialiseCertificate());
-            Settings.Default["CertificateThumbprint"] = "";
-            Settings.Default["PlayerConnections"] = SocketType.Standard;
+                form = Open();
+                CheckBox choose = Get<CheckBox>(form, "checkBoxSecureSockets");
+                choose.Checked = false;
+                Assert.Equal("", Get<Label>(form, "labelCertificateValue").Text);
+                Answer(dialog =>
+                {
+                    ListBox list = Get<ListBox>(dialog, "listBoxCertificates");
+                    list.SelectedItem = list.Items.Cast<string>().First(item => item.StartsWith(thumbprint));
+                }, () => choose.Checked = true);
+                Click(form, 2, "buttonOK");
+                Assert.Equal(thumbprint, new ToolSettings(_path).CertificateThumbprint);
 
-            X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false)[0];
-            store.Remove(certificate);
-            store.Close();
-            new RSACryptoServiceProvider(FormMain.MonoKeyContainer(certificate)) { PersistKeyInCsp = false }.Clear();
+                // the server, set for SSL, finds the certificate with its private key
+                Settings.Default["CertificateThumbprint"] = thumbprint;
+                Settings.Default["PlayerConnections"] = SocketType.SSL;
+                Assert.True(Melledor.StreamingServer.Program.InitialiseCertificate());
+            }
+            finally
+            {
+                Settings.Default["CertificateThumbprint"] = "";
+                Settings.Default["PlayerConnections"] = SocketType.Standard;
+                X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                store.Open(OpenFlags.ReadWrite);
+                foreach (X509Certificate2 certificate in store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false))
+                {
+                    store.Remove(certificate);
+                    new RSACryptoServiceProvider(FormMain.MonoKeyContainer(certificate)) { PersistKeyInCsp = false }.Clear();
+                }
+                store.Close();
+            }
         }
     }
 }

@@ -12,6 +12,7 @@ using System.Threading;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.CommsMessages.VB20;
 using Melledor.StreamingServer.Events;
+using Melledor.StreamingServer.icomply;
 using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.Sentinel;
 using Melledor.StreamingServer.V264;
@@ -193,6 +194,22 @@ namespace StreamingServer.Tests
             }
         }
 
+        /// <summary>
+        /// Waits until the connection the peer accepted is the one the server sends on (its thread
+        /// takes it up only after connecting; a status before that goes nowhere).
+        /// </summary>
+        private static void WaitUntilIComplyUses(TcpClient peer)
+        {
+            FieldInfo field = typeof(IComplyConnection).GetField("_connectioncontext", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < 100; i++, Thread.Sleep(50))
+            {
+                object context = field.GetValue(IComplyConnection.Instance);
+                Socket socket = (Socket)context?.GetType().GetProperty("Socket").GetValue(context);
+                try { if (socket != null && socket.LocalEndPoint.Equals(peer.Client.RemoteEndPoint)) return; }
+                catch (ObjectDisposedException) { }
+            }
+        }
+
         [Fact]
         public void IComplySeesTheEncoderConnectAndDisconnect()
         {
@@ -207,6 +224,7 @@ namespace StreamingServer.Tests
                     return frame;
                 };
                 peer.ReceiveTimeout = 10000;
+                WaitUntilIComplyUses(peer);
                 ConnectEncoder().Close();
                 string connected = "localhost\0" + _name + "\0\u0001\0\u0001", frame;
                 while (next() != connected) { }   // after any snapshot of the stream offline

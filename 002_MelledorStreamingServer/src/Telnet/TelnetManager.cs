@@ -55,7 +55,7 @@ namespace Melledor.StreamingServer.Telnet
             }
             // Clients are disposed without their handlers being detached. Their Disconnected
             // events must tolerate the list having been cleared.
-            foreach (TelnetClient client in _telnetClients)
+            foreach (TelnetClient client in _telnetClients.ToArray())   // a copy: with no invoke target, a Disconnected handler may remove from the list meanwhile
             {
                 try { client.Dispose(); }
                 catch { }

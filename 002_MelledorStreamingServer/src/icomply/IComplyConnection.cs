@@ -421,6 +421,7 @@ namespace Melledor.StreamingServer.icomply
                                     // Populate the context
                                     Globals.MyLock(_connectioncontextLock, "_connectioncontextLock", () =>
                                     {
+                                        if (threadcontext.TerminateEvent.WaitOne(0)) return; // Stopped meanwhile: a newer thread may own _connectioncontext
                                         _connectioncontext = context; // Make the connectioncontext visible
 
                                         // Populate the queue with the current set of encoders with their status
@@ -565,7 +566,7 @@ namespace Melledor.StreamingServer.icomply
                                     context.KeepAliveReceiveHandle?.Unregister(null);
                                     Globals.MyLock(_connectioncontextLock, "_connectioncontextLock", () =>
                                     {
-                                        _connectioncontext = null; // Make the connectioncontext no longer visible
+                                        if (_connectioncontext == context) _connectioncontext = null; // Make the connectioncontext no longer visible
                                     });
                                 }
                             }
