@@ -10,7 +10,7 @@ namespace Melledor.StreamingServer
   {
     private MailQueue() { }
 
-    public static void Send(string to, string subject, string body)
+    public static bool Send(string to, string subject, string body)
     {
         // A null message means the address could not be added; the failure is only traced and
         // nothing is queued.
@@ -20,6 +20,7 @@ namespace Melledor.StreamingServer
             mailMessage.IsBodyHtml = true;
             Send(mailMessage);
         }
+        return mailMessage != null;
     }
 
     private static System.Net.Mail.MailMessage CreateMailMessage(string to, string subject, string body)
@@ -35,6 +36,8 @@ namespace Melledor.StreamingServer
         catch (System.Exception x)
         {
             Program.Trace(System.Diagnostics.TraceLevel.Error, "Failed to create MailMessage: 0x{0:X}", x.HResult);
+            mailMessage?.Dispose();
+            mailMessage = null;
         }
 
         return mailMessage;

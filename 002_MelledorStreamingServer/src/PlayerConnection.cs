@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Melledor.Common;
 using Melledor.StreamingServer.CommsMessages;
@@ -289,8 +290,9 @@ namespace Melledor.StreamingServer
                     SendToClient(new Comms_ErrorMsg(ErrorMsgCodes.InvalidLicence));
                     return;
                 }
-                // A client licence serves one connection at a time.
-                string licence = msg.Licence;
+                // A client licence serves one connection at a time; licences match as IsValidLicence
+                // matches them, with all whitespace stripped.
+                string licence = Regex.Replace(msg.Licence, @"\s", "");
                 if (PlayerConnectionManager.Instance.GetPlayerConnections().Exists(pc => pc != this && pc.Licence == licence))
                 {
                     SendToClient(new Comms_ErrorMsg(ErrorMsgCodes.NoFreeLicences));
@@ -365,7 +367,8 @@ namespace Melledor.StreamingServer
 
         private void SetDynamicStream(Comms_SetDynamicStreamMsg msg)
         {
-            if (User == null)
+            // Setting a user's dynamic stream is user configuration.
+            if (User == null || !User.AllowUserConfiguration)
             {
                 SendToClient(new Comms_ErrorMsg(ErrorMsgCodes.AuthFailed));
                 return;

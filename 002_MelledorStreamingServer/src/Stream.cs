@@ -185,21 +185,20 @@ namespace Melledor.StreamingServer
         /// </summary>
         protected void SendNotificationEmail(string subject, string body)
         {
-            if (!string.IsNullOrEmpty(NotificationEmails) && TakeDailyEmail())
+            if (!string.IsNullOrEmpty(NotificationEmails))
             {
-                MailQueue.Send(NotificationEmails, subject, body);
+                SendWithinDailyLimit(() => MailQueue.Send(NotificationEmails, subject, body));
             }
         }
 
-        #region Added for INTEGRATIONS
         private DateTime _emailDay;
         private uint _emailsToday;
 
         /// <summary>
-        /// Counts a notification mail against today's MaxDailyEmailsPerStream (0: no limit); false
-        /// once they are used up.
+        /// Sends while today's MaxDailyEmailsPerStream (0: no limit) is not used up; only a mail
+        /// that is queued counts against it.
         /// </summary>
-        private bool TakeDailyEmail()
+        private void SendWithinDailyLimit(Func<bool> send)
         {
             uint max = Properties.Settings.Default.MaxDailyEmailsPerStream;
             bool allowed = Globals.MyLockToReturn(_objectLock, "_objectLock", () =>
@@ -209,15 +208,21 @@ namespace Melledor.StreamingServer
                     _emailDay = DateTime.Today;
                     _emailsToday = 0;
                 }
-                return (max == 0 || _emailsToday < max) && ++_emailsToday > 0;
+                if (max != 0 && _emailsToday >= max)
+                {
+                    return false;
+                }
+                if (send())
+                {
+                    _emailsToday++;
+                }
+                return true;
             });
             if (!allowed)
             {
                 Program.Trace(System.Diagnostics.TraceLevel.Warning, "E#({0}) No notification mail: MaxDailyEmailsPerStream reached today", Name);
             }
-            return allowed;
         }
-        #endregion
 
         protected string SafeEncoderAddress(V264EncoderConnection encoder)
         {

@@ -203,6 +203,11 @@ namespace StreamingServer.Tests
 
                 first.Send(201, 9, 8, 7);
                 Assert.Equal(new byte[] { 201, 9, 8, 7 }, encoder.Next(201));
+
+                first.Dispose();   // the talker goes without its stop
+                Assert.NotNull(encoder.Next(202, 0));
+                second.Send(202, 1);
+                Assert.NotNull(second.Next(203, 0));
             }
         }
 

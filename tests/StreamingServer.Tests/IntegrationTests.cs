@@ -118,13 +118,14 @@ namespace StreamingServer.Tests
             return port;
         }
 
-        /// <summary>Connects an encoder peer that names this stream.</summary>
-        private TcpClient ConnectEncoder()
+        /// <summary>Connects an encoder peer that names this stream (or the one given).</summary>
+        private TcpClient ConnectEncoder(V264LiveStream stream = null)
         {
+            stream = stream ?? _stream;
             TcpClient encoder = new TcpClient("127.0.0.1", Settings.Default.EncoderPort);
-            byte[] guid = Encoding.ASCII.GetBytes(_guid);
+            byte[] guid = Encoding.ASCII.GetBytes(stream.Guid);
             Send(encoder, new byte[] { 11 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(guid.Length))).Concat(guid).ToArray());
-            for (int i = 0; i < 50 && _stream.StreamState != StreamState.Connected; i++)
+            for (int i = 0; i < 50 && stream.StreamState != StreamState.Connected; i++)
                 Thread.Sleep(100);
             return encoder;
         }
@@ -237,6 +238,18 @@ namespace StreamingServer.Tests
         public void ConnectAndDisconnectMailsStopAtTheDailyLimit()
         {
             SmtpPeer.Subjects(_name, 0);   // the SMTP peer is up before the first mail
+            // A notification address that is not an address sends nothing and uses none of the day's mails.
+            ActivityLog.Instance.Start();
+            string badGuid = "INT" + Guid.NewGuid().ToString("N").ToUpper(), badName = "Bad" + badGuid.Substring(3, 6);
+            V264LiveStream bad = ((ICoreStreamingServer)_core).CreateV264LiveStream(badGuid, badName, false, "not an address", true, false, false, 0, "", 0, 100,
+                SIBehaviour.DontCheckBuffer, EncoderLicenceType.Unknown, false, false, new EncoderEvents(), "", false);
+            ConnectEncoder(bad).Close();
+            ConnectEncoder(bad).Close();
+            Thread.Sleep(1000);
+            ((ICoreStreamingServer)_core).RemoveStream(badGuid);
+            Assert.Empty(SmtpPeer.Subjects(badName, 0));
+            Assert.DoesNotContain("E#(" + badName + ") No notification mail", TestLog.Read());
+
             ConnectEncoder().Close();
             SmtpPeer.Subjects(_name, 2);
             ConnectEncoder().Close();

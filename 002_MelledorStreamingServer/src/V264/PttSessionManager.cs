@@ -111,6 +111,19 @@ namespace Melledor.StreamingServer.V264
             });
         }
 
+        /// <summary>
+        /// A player has left the stream: its talk ends as its stop would end it, and nothing more
+        /// is sent to it.
+        /// </summary>
+        public void RemovePlayerConnection(PlayerConnection playerConnection)
+        {
+            Globals.MyLock(_lock, "_lock", () =>
+            {
+                _playerConnections.Remove(playerConnection);
+                RequestStop(playerConnection);
+            });
+        }
+
         public void RequestStop(V264LiveStream stream)
         {
             Globals.MyLock(_lock, "_lock", () =>

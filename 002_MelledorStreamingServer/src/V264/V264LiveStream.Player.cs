@@ -43,6 +43,11 @@ namespace Melledor.StreamingServer.V264
             {
                 mDataQueue.RemoveQueuePosition(qp);
             }
+            PttSessionManager pttSessionManager = mPttSessionManager;
+            if (pttSessionManager != null)
+            {
+                pttSessionManager.RemovePlayerConnection(pc);
+            }
 
             Globals.MyLock(_lockObject, "_lockObject", delegate
             {
