@@ -155,7 +155,6 @@ namespace Melledor.StreamingServer
         private void HookStream(Stream stream)
         {
             stream.StreamStateChange += delegate (Stream s, StreamState newState, StreamState oldState) { StreamStateChange(s); };
-            #region Added for INTEGRATIONS
             stream.StreamStateChange += delegate (Stream s, StreamState newState, StreamState oldState)
             {
                 if (s.EnableOutputs && (newState == StreamState.Connected || oldState == StreamState.Connected))
@@ -163,7 +162,6 @@ namespace Melledor.StreamingServer
                     IComplyConnection.Instance.SendEncoderStatus(s.Name, newState == StreamState.Connected);
                 }
             };
-            #endregion
             V264LiveStream liveStream = stream as V264LiveStream;
             if (liveStream != null)
             {

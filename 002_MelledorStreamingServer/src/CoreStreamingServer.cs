@@ -77,7 +77,6 @@ namespace Melledor.StreamingServer
             File.WriteAllText(LicenceKeyPath, Program.ServerLicence.Key ?? string.Empty);
         }
 
-        #region Added for INTEGRATIONS
         private Udp.MulticastListener _multicastListener;
 
         /// <summary>
@@ -94,6 +93,5 @@ namespace Melledor.StreamingServer
             _multicastListener.MessageReceived += (originator, e) => _multicastListener.Send(originator, System.Text.Encoding.ASCII.GetBytes(answer));
             _multicastListener.Start();
         }
-        #endregion
     }
 }

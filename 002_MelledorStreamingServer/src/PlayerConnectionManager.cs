@@ -648,8 +648,6 @@ namespace Melledor.StreamingServer
             }
         }
 
-        #region Added for PLAYER
-
         /// <summary>
         /// A stream's status for the control connections (Player, Manager, WebAdvancedControl,
         /// WebQuery).
@@ -683,10 +681,6 @@ namespace Melledor.StreamingServer
             }));
             return result;
         }
-
-        #endregion Added for PLAYER
-
-        #region Added for CONTROLS
 
         /// <summary>
         /// Routes a player's VB20, pass-through, PTT, alert or stream pass-through message to the
@@ -742,7 +736,5 @@ namespace Melledor.StreamingServer
                 stream.SendMessage(playerConnection, msg);
             }
         }
-
-        #endregion Added for CONTROLS
     }
 }

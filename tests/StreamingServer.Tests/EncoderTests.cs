@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Xml;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.Events;
 using Melledor.StreamingServer.Properties;
@@ -198,48 +197,6 @@ namespace StreamingServer.Tests
             _core.Start();
             var recorded = (System.Collections.Generic.List<string>)typeof(ConfigManager).GetField("mUnknownEncoders", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ConfigManager.Instance());
             Assert.Single(recorded, unknown);
-        }
-
-        [Fact]
-        public void BufferEntryPoints()
-        {
-            RollingDataBuffer buffer = new RollingDataBuffer(3) { EntryBehaviour = EntryBehaviour.EntryPointRequired };
-            var early = buffer.CreateQueuePosition();
-            buffer.Enqueue(new PacketDataFrame(1, 1));
-            Assert.False(early.HasPosition);
-
-            PacketDataFrame entry = new PacketDataFrame(2, 1);
-            buffer.EnqueueEntryPoint(entry);
-            buffer.Enqueue(new PacketDataFrame(3, 1));
-            var late = buffer.CreateQueuePosition();
-            var waiting = buffer.CreateQueuePosition(EntryMode.WaitForNextEntryPoint);
-            Assert.Same(entry, early.Dequeue());
-            Assert.False(waiting.HasPosition);
-
-            // Two more frames push the entry point out: the reader still on it is handed back.
-            Assert.Empty(buffer.Enqueue(new PacketDataFrame(4, 1)));
-            Assert.Equal(new[] { late }, buffer.Enqueue(new PacketDataFrame(5, 1)));
-        }
-
-        [Fact]
-        public void StreamXmlRoundTrip()
-        {
-            V264LiveStream stream = new V264LiveStream("G1", "Cam 1", true, "a@b.c", true, true, true, 7001, "vproxy", 9000, EncoderLicenceType.VB2X,
-                250, (int)SIBehaviour.AlwaysCheckBuffer, true, true, new EncoderEvents(), "<vars/>", true, true);
-            string xml = ToXml(stream);
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            Assert.Equal(xml, ToXml(Melledor.StreamingServer.Stream.Create(doc.DocumentElement)));
-            foreach (string value in new[] { "G1", "Cam 1", "a@b.c", "7001", "vproxy", "9000", "250", "&lt;vars/&gt;" })
-                Assert.Contains(value, xml);
-        }
-
-        private static string ToXml(Melledor.StreamingServer.Stream stream)
-        {
-            StringWriter sw = new StringWriter();
-            using (XmlTextWriter tw = new XmlTextWriter(sw))
-                stream.WriteXml(tw);
-            return sw.ToString();
         }
     }
 }

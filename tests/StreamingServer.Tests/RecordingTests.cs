@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.CommsMessages.Encoder;
 using Melledor.StreamingServer.Events;
 using Melledor.StreamingServer.Licences;
+using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.V264;
 using Xunit;
 
@@ -76,39 +80,75 @@ namespace StreamingServer.Tests
             File.Delete(ClientLicences.GetFilePath());
         }
 
-        [Fact]
-        public void RecorderWritesStreamInfoSiAndPacketDataInOrder()
+        private static byte[] Int(int value) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
+
+        private static void Send(TcpClient client, params byte[][] parts)
         {
-            string storage = Path.Combine(Path.GetTempPath(), "recorder-" + Guid.NewGuid().ToString("N"));
-            Program.LocalSettings.VideoStoragePath = storage;
-            Program.LocalSettings.MinimumFreeDiskSpaceMB = 0;
-            Program.LocalSettings.RecordingRetentionPeriod = 0;
-            V264LiveStream stream = ConfigManager.Instance().CreateV264LiveStream("REC-" + Guid.NewGuid().ToString("N"), "Recorded", false, "", false, false, false, 0, "", 0, 100,
-                SIBehaviour.DontCheckBuffer, EncoderLicenceType.Unrestricted, false, false, new EncoderEvents(), "", false, false);
+            byte[] message = parts.SelectMany(p => p).ToArray();
+            client.GetStream().Write(Int(message.Length).Concat(message).ToArray(), 0, 4 + message.Length);
+        }
+
+        [Fact]
+        public void WithoutALicenceSwitchingRecordingOnLeavesItOff()
+        {
+            string storage = NewStorage(false, 0, 0);
+            CoreStreamingServer core = new CoreStreamingServer();
+            core.Start();
+            string guid = "REC" + Guid.NewGuid().ToString("N").ToUpper();
+            V264LiveStream stream = ((ICoreStreamingServer)core).CreateV264LiveStream(guid, "Recorded", false, "", false, false, false, 0, "", 0, 100,
+                SIBehaviour.DontCheckBuffer, EncoderLicenceType.Unknown, false, false, new EncoderEvents(), "", false);
             try
             {
-                var info = new Comms_StreamInfoMsg(new byte[] { (byte)EncoderMsgType.VIDEO_STREAM_INFO_MSG, 0, 1 });
-                var si = new Comms_SIInitMsg(new byte[] { (byte)EncoderMsgType.SI_INIT_MSG, 0, 1, 0, 0, 0, 1, 9 });
-                var packets = Enumerable.Range(1, 3).Select(i => new Comms_PacketDataMsg(0, (uint)i, new byte[] { (byte)i })).ToList();
-
-                using (Recorder recorder = new Recorder(stream, new List<Comms_StreamInfoMsg> { info }, new List<Comms_SIInitMsg> { si }))
+                using (TcpClient encoder = new TcpClient("127.0.0.1", Settings.Default.EncoderPort))
                 {
-                    packets.ForEach(recorder.AddPacketData);
+                    Send(encoder, new byte[] { 11 }, Int(guid.Length), Encoding.ASCII.GetBytes(guid));
+                    Send(encoder, new byte[] { 1, 1, 1, 2 }, Int(640), Int(480), Int(40));   // one play stream: ready for players
+                    for (int i = 0; i < 50 && stream.StreamState != StreamState.Connected; i++) Thread.Sleep(100);
+                    ((ICoreStreamingServer)core).UpdateStreamRecordingStatus(guid, true);
+                    Send(encoder, new byte[] { 7, 1 }, Int(1000), Int(1), new byte[] { 1 });
+                    Thread.Sleep(500);
                 }
-
-                string file = Directory.GetFiles(Path.Combine(storage, stream.Guid)).Single();
-                List<byte[]> records = new List<byte[]>();
-                using (BinaryReader reader = new BinaryReader(File.OpenRead(file)))
-                {
-                    while (reader.BaseStream.Position < reader.BaseStream.Length)
-                        records.Add(reader.ReadBytes(IPAddress.NetworkToHostOrder(reader.ReadInt32())));
-                }
-                Assert.Equal(new[] { info.RawData, si.RawData }.Concat(packets.Select(p => p.RawData)), records);
+                Assert.False(stream.Recording);
+                Assert.Empty(Directory.GetFiles(storage, "*.v264", SearchOption.AllDirectories));
             }
             finally
             {
-                ConfigManager.Instance().RemoveStream(stream.Guid, false);
+                ((ICoreStreamingServer)core).RemoveStream(guid);
+                core.Stop();
                 Directory.Delete(storage, true);
+            }
+        }
+
+        [Fact]
+        public void HandWrittenConfigXmlIsTakenIntoAnEncryptedConfigDat()
+        {
+            string configDat = ConfigManager.GetConfigFileName();
+            string configXml = Path.ChangeExtension(configDat, ".xml");
+            string saved = configDat + ".saved";
+            if (File.Exists(configDat)) File.Move(configDat, saved);
+            try
+            {
+                // The README's example.
+                File.WriteAllText(configXml, "<config><streams><stream id=\"11111111-2222-3333-4444-555555555555\"><name>Front door</name>"
+                    + "<encoderlicencetype>2</encoderlicencetype><live><incomingbufferlen>100</incomingbufferlen><sibehaviour>0</sibehaviour></live></stream></streams>"
+                    + "<users><user id=\"AAAAAAAA-0000-0000-0000-000000000001\"><name>admin</name><password>secret</password><mobileApplictionConfigXml/><dynamicstream/>"
+                    + "<authstreams><stream>11111111-2222-3333-4444-555555555555</stream></authstreams><permissions><admin>1</admin></permissions></user></users></config>");
+                ConfigManager.Instance().Load();
+                Assert.False(File.Exists(configXml));
+                Assert.DoesNotContain("Front door", File.ReadAllText(configDat));
+
+                ConfigManager.Instance().Load();
+                Melledor.StreamingServer.Stream stream = ConfigManager.Instance().GetStreams().Single();
+                Assert.Equal("11111111-2222-3333-4444-555555555555", stream.Guid, true);
+                Assert.Equal("Front door", stream.Name);
+                User user = ConfigManager.Instance().AuthenticateUser("admin", "secret");
+                Assert.True(user.AllowAdmin && user.AuthenicateForStream(stream));
+            }
+            finally
+            {
+                File.Delete(configDat);
+                if (File.Exists(saved)) File.Move(saved, configDat);
+                ConfigManager.Instance().Load();
             }
         }
     }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using CsvFile;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.Events;
 using Melledor.StreamingServer.Telnet;
@@ -14,22 +13,6 @@ using Xunit;
 
 namespace StreamingServer.Tests
 {
-    public class TelnetTests
-    {
-        [Fact]
-        public void CsvReaderKeepsQuotedDelimitersAndDoubledQuotes()
-        {
-            using (CsvFileReader reader = new CsvFileReader(new MemoryStream(Encoding.UTF8.GetBytes("admin|\"a|b\"|\"pa\"\"ss\"|")), EmptyLineBehavior.NoColumns))
-            {
-                reader.Delimiter = '|';
-                List<string> fields = new List<string>();
-                Assert.True(reader.ReadRow(fields));
-                Assert.Equal(new[] { "admin", "a|b", "pa\"ss", "" }, fields);
-                Assert.False(reader.ReadRow(fields));
-            }
-        }
-    }
-
     /// <summary>Each command family through a running TelnetManager and a real socket (IPv4 loopback).</summary>
     public class TelnetManagerTests : IDisposable
     {

@@ -607,12 +607,10 @@ namespace Melledor.StreamingServer.V264
 							GPSManager.Instance.AddMessage(_lastGPSStatusMsg);
 						}
 
-						#region Added for INTEGRATIONS
 						if (Melledor.StreamingServer.Properties.Settings.Default.SentinelEnable)
 						{
 							SentinelManager.Instance.AddMessage(_lastGPSStatusMsg);
 						}
-						#endregion
 
 						if (Melledor.StreamingServer.Properties.Settings.Default.GPS2TCPEnable && this.GPS2TCPPort != 0 && _gps2tcpManager != null)
 						{

@@ -237,12 +237,10 @@ namespace Melledor.StreamingServer.V264
                     User.PermissionCheck permissionCheck = User.UserAllowEventAccess;
                     PlayerConnectionManager.Instance.SendMessageFromStream(this, msg, false, true, false, permissionCheck);
 
-                    #region Added for INTEGRATIONS
                     if (EnableOutputs && Melledor.StreamingServer.Properties.Settings.Default.SentinelEnable)
                     {
                         SentinelManager.Instance.AddMessage(msg);
                     }
-                    #endregion
 
                     if (notify)
                     {

@@ -73,13 +73,11 @@ namespace Melledor.StreamingServer.V264
                 LastConnected = DateTime.Now;
                 ConfigManager.Instance().SaveVolatile();
                 CheckEventConnect();
-                #region Added for INTEGRATIONS
                 if (Properties.Settings.Default.GPS2TCPEnable && GPS2TCPPort != 0 && _gps2tcpManager == null)
                 {
                     _gps2tcpManager = new GPS2TCPManager(GPS2TCPPort, Name);
                     _gps2tcpManager.Start();
                 }
-                #endregion
                 if (NotifyEncoderConnections)
                 {
                     SendNotificationEmail(string.Format("{0} - Encoder connected", Name), string.Format("Encoder connected ({0}) from {1}", Name, _encoderIpAddress));
@@ -301,12 +299,10 @@ namespace Melledor.StreamingServer.V264
                     break;
             }
             PlayerConnectionManager.Instance.SendMessageFromStream(this, vb20Msg);
-            #region Added for INTEGRATIONS
             if (EnableOutputs && Properties.Settings.Default.TitanEnable)
             {
                 TitanManager.Instance.Send(vb20Msg);
             }
-            #endregion
         }
 
         private void SendStatusToPlayers(Comms_CommsMsg msg)

@@ -274,13 +274,11 @@ namespace Melledor.StreamingServer.V264
             // The base stop runs first, then the local buffers and encoder state are reset.
             base.Stop();
             Reset();
-            #region Added for INTEGRATIONS
             if (_gps2tcpManager != null)
             {
                 _gps2tcpManager.Stop();
                 _gps2tcpManager = null;
             }
-            #endregion
         }
 
         public override bool Recording
