@@ -658,7 +658,7 @@ namespace Melledor.StreamingServer
             }
         }
 
-        private Stream GetStreamFromGuid(string guid)
+        internal Stream GetStreamFromGuid(string guid)
         {
             return (Stream)Globals.MyLockToReturnObject(mConfigLock, "mConfigLock", () => _GetStream(guid));
         }

@@ -154,9 +154,9 @@ namespace Melledor.StreamingServer
 
         private void HookStream(Stream stream)
         {
-            stream.StreamStateChange += delegate (Stream s, StreamState newState, StreamState oldState) { StreamStateChange(s); };
             stream.StreamStateChange += delegate (Stream s, StreamState newState, StreamState oldState)
             {
+                StreamStateChange(s);
                 if (s.EnableOutputs && (newState == StreamState.Connected || oldState == StreamState.Connected))
                 {
                     IComplyConnection.Instance.SendEncoderStatus(s.Name, newState == StreamState.Connected);
@@ -183,7 +183,7 @@ namespace Melledor.StreamingServer
 
         public void UpdateStreamRecordingStatus(string streamGuid, bool recording)
         {
-            Stream stream = GetStreams().FirstOrDefault(s => string.Compare(s.Guid, streamGuid, true) == 0);
+            Stream stream = ConfigManager.Instance().GetStreamFromGuid(streamGuid);
             if (stream != null)
             {
                 stream.Recording = recording;
@@ -298,7 +298,7 @@ namespace Melledor.StreamingServer
         {
             foreach (V264LiveStream s in liveStreams)
             {
-                if (GetStreams().Any(x => string.Compare(x.Guid, s.Guid, true) == 0))
+                if (ConfigManager.Instance().GetStreamFromGuid(s.Guid) != null)
                 {
                     UpdateV264LiveStream(s.Guid, s.Guid, s.Name, s.SecureConnectionOnly, s.NotificationEmails, s.NotifyEncoderConnections,
                         s.NotifyEncoderAlarms, s.EnableOutputs, s.GPS2TCPPort, s.VproxyAddress, s.VproxyPort, s.IncomingBufferLen, s.SIBehaviour,

@@ -100,21 +100,13 @@ namespace Melledor.StreamingServer
 
         
         /// <summary>
-        /// The typed form of MyLockToReturn.
+        /// The typed form of MyLockToReturn: MyLock, handing back the action's result.
         /// </summary>
         public static T MyLockToReturn<T>(Object lockObject, string lockObjectName, Func<T> action, [CallerLineNumber] int lineNumber = 0, [CallerMemberName] string caller = null, [CallerFilePath] string filepath = null)
         {
-            while (!Monitor.TryEnter(lockObject, TIMEOUT_PERIOD_MS))
-            {
-            }
-            try
-            {
-                return action();
-            }
-            finally
-            {
-                Monitor.Exit(lockObject);
-            }
+            T result = default(T);
+            MyLock(lockObject, lockObjectName, () => { result = action(); });
+            return result;
         }
 
         /// <summary>

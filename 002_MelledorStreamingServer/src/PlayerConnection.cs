@@ -162,7 +162,10 @@ namespace Melledor.StreamingServer
             }
         }
 
-        private bool TrySend(Comms_CommsMsg msg)
+        /// <summary>
+        /// SendToClient, false instead of an exception when the player has gone.
+        /// </summary>
+        public bool TrySend(Comms_CommsMsg msg)
         {
             try
             {

@@ -713,8 +713,7 @@ namespace Melledor.StreamingServer
             Stream stream = playerConnection.Stream;
             if (!string.IsNullOrEmpty(streamName))
             {
-                stream = ConfigManager.Instance().GetStreamFromName(streamName)
-                    ?? ConfigManager.Instance().GetStreams().FirstOrDefault(s => string.Compare(s.Guid, streamName, true) == 0);
+                stream = ConfigManager.Instance().GetStreamFromName(streamName) ?? ConfigManager.Instance().GetStreamFromGuid(streamName);
             }
 
             User user = playerConnection.User;

@@ -16,6 +16,7 @@ using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.PTZ;
 using Melledor.StreamingServer.V264;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 
 namespace StreamingServer.Tests
 {
@@ -54,10 +55,6 @@ namespace StreamingServer.Tests
             return name;
         }
 
-        private static byte[] Str(string s) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(s.Length)).Concat(Encoding.ASCII.GetBytes(s)).ToArray();
-
-        private static byte[] Bytes(params object[] parts) => parts.SelectMany(p => p is string ? Str((string)p) : p is byte[] ? (byte[])p : new[] { Convert.ToByte(p) }).ToArray();
-
         /// <summary>A framed peer on a server port.</summary>
         private class Peer : IDisposable
         {
@@ -65,11 +62,7 @@ namespace StreamingServer.Tests
 
             public Peer(int port) { Client = new TcpClient("127.0.0.1", port); Client.ReceiveTimeout = 5000; }
 
-            public void Send(params object[] parts)
-            {
-                byte[] message = Bytes(parts);
-                Client.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(message.Length)).Concat(message).ToArray(), 0, 4 + message.Length);
-            }
+            public void Send(params object[] parts) => Wire.Send(Client, Bytes(parts));
 
             /// <summary>The next message that starts with these bytes, or null when none comes in time.</summary>
             public byte[] Next(params byte[] start)
@@ -233,7 +226,7 @@ namespace StreamingServer.Tests
                     Comms_AlertServerMsg atAlertServer = new Comms_AlertServerMsg(reader.ReadBytes(IPAddress.NetworkToHostOrder(reader.ReadInt32())));
                     Assert.Equal("help", atAlertServer.Data);
                     byte[] answer = new Comms_AlertServerMsg(2, atAlertServer.Id, "on our way").RawData;
-                    accepted.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(answer.Length)).Concat(answer).ToArray(), 0, 4 + answer.Length);
+                    Wire.Send(accepted, answer);
 
                     Assert.Equal("on our way", new Comms_AlertServerMsg(player.Next(65)).Data);
                 }

@@ -12,6 +12,7 @@ using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.Utility;
 using Melledor.StreamingServer.V264;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 
 namespace StreamingServer.Tests
 {
@@ -47,17 +48,6 @@ namespace StreamingServer.Tests
             _core.Stop();
             for (int i = 0; i < Changed.Length; i++) Settings.Default[Changed[i]] = _saved[i];
         }
-
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private static byte[] Int(int value) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
 
         private static void Send(Socket s, byte[] body) => s.Send(Int(body.Length).Concat(body).ToArray());
 

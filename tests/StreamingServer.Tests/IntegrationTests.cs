@@ -17,6 +17,7 @@ using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.Sentinel;
 using Melledor.StreamingServer.V264;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 
 namespace StreamingServer.Tests
 {
@@ -109,22 +110,12 @@ namespace StreamingServer.Tests
                 Settings.Default[name] = false;
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>Connects an encoder peer that names this stream (or the one given).</summary>
         private TcpClient ConnectEncoder(V264LiveStream stream = null)
         {
             stream = stream ?? _stream;
             TcpClient encoder = new TcpClient("127.0.0.1", Settings.Default.EncoderPort);
-            byte[] guid = Encoding.ASCII.GetBytes(stream.Guid);
-            Send(encoder, new byte[] { 11 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(guid.Length))).Concat(guid).ToArray());
+            Send(encoder, new byte[] { 11 }, Str(stream.Guid));
             for (int i = 0; i < 50 && stream.StreamState != StreamState.Connected; i++)
                 Thread.Sleep(100);
             return encoder;
@@ -146,12 +137,6 @@ namespace StreamingServer.Tests
             for (int i = 0; i < 100 && sockets.Count == 0; i++)
                 Thread.Sleep(50);
             return client;
-        }
-
-        private static void Send(TcpClient encoder, byte[] message)
-        {
-            encoder.GetStream().Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(message.Length)), 0, 4);
-            encoder.GetStream().Write(message, 0, message.Length);
         }
 
         [Fact]
@@ -179,8 +164,8 @@ namespace StreamingServer.Tests
             using (TcpClient encoder = ConnectEncoder())
             using (TcpClient titan = ConnectTo(Settings.Default.TitanPort, () => TitanManager.Instance))
             {
-                byte[] name = Encoding.ASCII.GetBytes(_name);   // alarm input status V4: input 2 On
-                Send(encoder, new byte[] { 50, (byte)VB20Type.AlarmInputStatus, 4, 0, 1 }.Concat(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(name.Length))).Concat(name).Concat(new byte[] { 2, (byte)AlarmInputStatus.On }).ToArray());
+                // alarm input status V4: input 2 On
+                Send(encoder, new byte[] { 50, (byte)VB20Type.AlarmInputStatus, 4, 0, 1 }, Str(_name), new byte[] { 2, (byte)AlarmInputStatus.On });
                 Send(encoder, new Comms_AlarmEventVB20MsgV2(_name, "14-12-2026_10-00-00 ALARM 3", 2).RawData);
 
                 string frame = "AP0200021" + _name.Length.ToString("000") + _name + "END";
@@ -293,10 +278,7 @@ namespace StreamingServer.Tests
         {
             if (_port == 0)
             {
-                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                _port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
+                _port = FreePort();
                 ServiceHost host = new ServiceHost(new SentinelPeer());
                 host.AddServiceEndpoint(typeof(SentinelStub.IEventProcessor), new BasicHttpBinding(), "http://127.0.0.1:" + _port + "/XMLEventProcessor/Service/EventProcessor");
                 host.Open();

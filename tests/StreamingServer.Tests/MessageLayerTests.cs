@@ -12,53 +12,37 @@ using Melledor.StreamingServer.CommsMessages.PassThrough;
 using Melledor.StreamingServer.CommsMessages.PTT;
 using Melledor.StreamingServer.CommsMessages.VB20;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 using EncoderPacketData = Melledor.StreamingServer.CommsMessages.Encoder.Comms_PacketDataMsg;
 
 namespace StreamingServer.Tests
 {
     public class MessageLayerTests
     {
-        /// <summary>
-        /// Wire bytes: a number as one byte, byte[] as is, a string as [int32 length][ASCII].
-        /// </summary>
-        static byte[] B(params object[] parts)
-        {
-            var w = new BinaryWriter(new MemoryStream());
-            foreach (object part in parts)
-            {
-                if (part is string s) { w.Write(I(s.Length)); w.Write(Encoding.ASCII.GetBytes(s)); }
-                else if (part is byte[] a) w.Write(a);
-                else w.Write(Convert.ToByte(part));
-            }
-            return ((MemoryStream)w.BaseStream).ToArray();
-        }
-
-        static byte[] I(int value) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
-
         static readonly DateTime Start = new DateTime(2026, 12, 1, 8, 30, 0), End = new DateTime(2026, 12, 2, 9, 0, 5);
 
         // fromEncoder, the bytes a peer sends, the class and fields they give, the same message built from values
         public static IEnumerable<object[]> Messages() => new[]
         {
-            new object[] { true, B(7, 2, I(1000), I(3), new byte[] { 1, 2, 3 }), typeof(EncoderPacketData),
+            new object[] { true, Bytes(7, 2, Int(1000), Int(3), new byte[] { 1, 2, 3 }), typeof(EncoderPacketData),
                 "Comms_PacketDataMsg: Id=2, Ts=1000, Len=    3", new EncoderPacketData(2, 1000, new byte[] { 1, 2, 3 }) },
-            new object[] { false, B(2, 1, "cam"), typeof(Comms_StreamRequestMsg),
+            new object[] { false, Bytes(2, 1, "cam"), typeof(Comms_StreamRequestMsg),
                 "Comms_StreamRequestMsg: Source=cam, RequireStartStreaming=True", null },
-            new object[] { true, B(50, 1, 2, 1, 2, "cam", 1), typeof(Comms_AlarmOutputStatusVB20MsgV2),
+            new object[] { true, Bytes(50, 1, 2, 1, 2, "cam", 1), typeof(Comms_AlarmOutputStatusVB20MsgV2),
                 "Comms_AlarmOutputStatusVB20MsgV2: ID=258, Stream=cam, AlarmOutputStatus=On",
                 new Comms_AlarmOutputStatusVB20MsgV2("cam", AlarmOutputStatus.On, 258) },
-            new object[] { false, B(50, 31, 1, 0, 7, 7, 234, 12, 1, 8, 30, 0, 7, 234, 12, 2, 9, 0, 5), typeof(Comms_AlarmEventLogReqVB20MsgV1),
+            new object[] { false, Bytes(50, 31, 1, 0, 7, 7, 234, 12, 1, 8, 30, 0, 7, 234, 12, 2, 9, 0, 5), typeof(Comms_AlarmEventLogReqVB20MsgV1),
                 $"Comms_AlarmEventLogReqVB20MsgV1: ID=7, Start={Start}, End={End}", new Comms_AlarmEventLogReqVB20MsgV1(Start, End, 7) },
-            new object[] { true, B(254, 3, 1, 1, 0, I(5), 1, "P1", 0, 1, 1, "In1", 1, 2, 0, 0), typeof(Comms_CapabilitiesResPtMsgV1),
+            new object[] { true, Bytes(254, 3, 1, 1, 0, Int(5), 1, "P1", 0, 1, 1, "In1", 1, 2, 0, 0), typeof(Comms_CapabilitiesResPtMsgV1),
                 "Comms_CapabilitiesResPtMsgV1: Snapshot=True, SignalStrength=False, PTZ=5, Profiles=1, Inputs=1, PtzTranslation=PelcoD",
                 new Comms_CapabilitiesResPtMsgV1(true, false, 5, new[] { "P1" }, 0, new[] { new Comms_CapabilitiesResPtMsgV1.Input(1, "In1") }, 1, PtzTranslation.PelcoD, 0, 0) },
-            new object[] { false, B(254, 4, 1, 1, 5, 0), typeof(Comms_PTZReqPtMsgV1),
+            new object[] { false, Bytes(254, 4, 1, 1, 5, 0), typeof(Comms_PTZReqPtMsgV1),
                 "Comms_PTZReqPtMsgV1: Command=Up, Arg1=5, Arg2=0", new Comms_PTZReqPtMsgV1(new List<byte> { 1, 5, 0 }) },
-            new object[] { true, B(18, 2, 4, 0x34, 0x12, 9, 2), typeof(Comms_UdpMissingPacketsMsg),
+            new object[] { true, Bytes(18, 2, 4, 0x34, 0x12, 9, 2), typeof(Comms_UdpMissingPacketsMsg),
                 "Comms_UdpMissingPacketsMsg: ChannelNo=4, TimestampReceived=4660, SequenceReceived=9, MissingPackets=2", new Comms_UdpMissingPacketsMsg(4, 9, 0x1234, 2) },
-            new object[] { true, B(200, 4), typeof(Comms_PTTInitMsg), "Comms_PTTInitMsg: Codec=4", new Comms_PTTInitMsg(4) },
-            new object[] { false, B(202, 1), typeof(Comms_PTTRequestMsg), "Comms_PTTRequestMsg: Start=True", new Comms_PTTRequestMsg(true) },
-            new object[] { true, B(65, 1, "", "alarm"), typeof(Comms_AlertServerMsg),
+            new object[] { true, Bytes(200, 4), typeof(Comms_PTTInitMsg), "Comms_PTTInitMsg: Codec=4", new Comms_PTTInitMsg(4) },
+            new object[] { false, Bytes(202, 1), typeof(Comms_PTTRequestMsg), "Comms_PTTRequestMsg: Start=True", new Comms_PTTRequestMsg(true) },
+            new object[] { true, Bytes(65, 1, "", "alarm"), typeof(Comms_AlertServerMsg),
                 "Comms_AlertServerMsg: Direction=1, Id=, Data=alarm", new Comms_AlertServerMsg(1, "", "alarm") },
         };
 

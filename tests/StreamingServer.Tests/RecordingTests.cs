@@ -13,6 +13,7 @@ using Melledor.StreamingServer.Licences;
 using Melledor.StreamingServer.Properties;
 using Melledor.StreamingServer.V264;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 
 namespace StreamingServer.Tests
 {
@@ -80,14 +81,6 @@ namespace StreamingServer.Tests
             File.Delete(ClientLicences.GetFilePath());
         }
 
-        private static byte[] Int(int value) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
-
-        private static void Send(TcpClient client, params byte[][] parts)
-        {
-            byte[] message = parts.SelectMany(p => p).ToArray();
-            client.GetStream().Write(Int(message.Length).Concat(message).ToArray(), 0, 4 + message.Length);
-        }
-
         [Fact]
         public void WithoutALicenceSwitchingRecordingOnLeavesItOff()
         {
@@ -101,7 +94,7 @@ namespace StreamingServer.Tests
             {
                 using (TcpClient encoder = new TcpClient("127.0.0.1", Settings.Default.EncoderPort))
                 {
-                    Send(encoder, new byte[] { 11 }, Int(guid.Length), Encoding.ASCII.GetBytes(guid));
+                    Send(encoder, new byte[] { 11 }, Str(guid));
                     Send(encoder, new byte[] { 1, 1, 1, 2 }, Int(640), Int(480), Int(40));   // one play stream: ready for players
                     for (int i = 0; i < 50 && stream.StreamState != StreamState.Connected; i++) Thread.Sleep(100);
                     ((ICoreStreamingServer)core).UpdateStreamRecordingStatus(guid, true);

@@ -10,6 +10,7 @@ using Melledor.StreamingServer.Events;
 using Melledor.StreamingServer.Telnet;
 using Melledor.StreamingServer.V264;
 using Xunit;
+using static StreamingServer.Tests.Wire;
 
 namespace StreamingServer.Tests
 {
@@ -22,10 +23,7 @@ namespace StreamingServer.Tests
 
         public TelnetManagerTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            _port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            _port = FreePort();
             Melledor.StreamingServer.Properties.Settings.Default["TelnetPort"] = _port;
             ConfigManager.Instance().Load();
             ConfigManager.Instance().CreateUser(_admin, "pw", new List<string>(), null, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, true, "", false, false, false, false, false);

@@ -44,10 +44,10 @@ namespace Melledor.StreamingServer.V264
                 }
                 if (_initMsg != null)
                 {
-                    SendToPlayer(playerConnection, _initMsg);
+                    playerConnection.TrySend(_initMsg);
                     if (_talker != null && _talker != playerConnection)
                     {
-                        SendToPlayer(playerConnection, new Comms_PTTStatusMsg(PTTStatus.Busy));
+                        playerConnection.TrySend(new Comms_PTTStatusMsg(PTTStatus.Busy));
                     }
                 }
             });
@@ -63,17 +63,17 @@ namespace Melledor.StreamingServer.V264
             {
                 if (_initMsg == null)
                 {
-                    SendToPlayer(playerConnection, new Comms_PTTStatusMsg(PTTStatus.Unavailable));
+                    playerConnection.TrySend(new Comms_PTTStatusMsg(PTTStatus.Unavailable));
                 }
                 else if (_talker != null && _talker != playerConnection)
                 {
-                    SendToPlayer(playerConnection, new Comms_PTTStatusMsg(PTTStatus.Busy));
+                    playerConnection.TrySend(new Comms_PTTStatusMsg(PTTStatus.Busy));
                 }
                 else
                 {
                     _talker = playerConnection;
                     _stream.SafeSendToEncoder(new Comms_PTTRequestMsg(true));
-                    SendToPlayer(playerConnection, new Comms_PTTStatusMsg(PTTStatus.OK));
+                    playerConnection.TrySend(new Comms_PTTStatusMsg(PTTStatus.OK));
                     SendToPlayers(new Comms_PTTStatusMsg(PTTStatus.Busy), playerConnection);
                 }
             });
@@ -188,7 +188,7 @@ namespace Melledor.StreamingServer.V264
         {
             foreach (PlayerConnection playerConnection in _playerConnections.ToArray())
             {
-                if (playerConnection != except && !SendToPlayer(playerConnection, msg))
+                if (playerConnection != except && !playerConnection.TrySend(msg))
                 {
                     _playerConnections.Remove(playerConnection);
                     if (_talker == playerConnection)
@@ -197,19 +197,6 @@ namespace Melledor.StreamingServer.V264
                         _talker = null;
                     }
                 }
-            }
-        }
-
-        private bool SendToPlayer(PlayerConnection playerConnection, Comms_CommsMsg msg)
-        {
-            try
-            {
-                playerConnection.SendToClient(msg);
-                return true;
-            }
-            catch
-            {
-                return false;
             }
         }
     }

@@ -201,7 +201,7 @@ namespace Melledor.StreamingServer.V264
         private bool Attach(string streamId)
         {
             StreamId = streamId;
-            V264LiveStream stream = ConfigManager.Instance().GetStreams().OfType<V264LiveStream>().FirstOrDefault(s => string.Compare(s.Guid, streamId, true) == 0);
+            V264LiveStream stream = ConfigManager.Instance().GetStreamFromGuid(streamId) as V264LiveStream;
             if (stream == null)
             {
                 Program.Trace(TraceLevel.Warning, "E#(0x{0}) Unknown encoder {1} from {2}", ShortId, streamId, IPEndPoint);
