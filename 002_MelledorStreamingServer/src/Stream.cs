@@ -180,26 +180,20 @@ namespace Melledor.StreamingServer
             PlayerConnectionManager.Instance.SendMessageFromStream(this, msg, true, false, false, permissionCheck);
         }
 
-        /// <summary>
-        /// Mails the stream's notification addresses, when it has any.
-        /// </summary>
-        protected void SendNotificationEmail(string subject, string body)
-        {
-            if (!string.IsNullOrEmpty(NotificationEmails))
-            {
-                SendWithinDailyLimit(() => MailQueue.Send(NotificationEmails, subject, body));
-            }
-        }
-
         private DateTime _emailDay;
         private uint _emailsToday;
 
         /// <summary>
-        /// Sends while today's MaxDailyEmailsPerStream (0: no limit) is not used up; only a mail
-        /// that is queued counts against it.
+        /// Mails the stream's notification addresses, when it has any, while today's
+        /// MaxDailyEmailsPerStream (0: no limit) is not used up; only a mail that is queued counts
+        /// against it.
         /// </summary>
-        private void SendWithinDailyLimit(Func<bool> send)
+        protected void SendNotificationEmail(string subject, string body)
         {
+            if (string.IsNullOrEmpty(NotificationEmails))
+            {
+                return;
+            }
             uint max = Properties.Settings.Default.MaxDailyEmailsPerStream;
             bool allowed = Globals.MyLockToReturn(_objectLock, "_objectLock", () =>
             {
@@ -212,7 +206,7 @@ namespace Melledor.StreamingServer
                 {
                     return false;
                 }
-                if (send())
+                if (MailQueue.Send(NotificationEmails, subject, body))
                 {
                     _emailsToday++;
                 }

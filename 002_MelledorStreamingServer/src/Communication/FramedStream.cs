@@ -56,11 +56,20 @@ namespace Melledor.StreamingServer.Communication
             return ReadExactly(length);
         }
 
-        public void Write(Comms_CommsMsg msg)
+        /// <summary>
+        /// The message as it travels: [int32 big-endian length][message bytes].
+        /// </summary>
+        public static byte[] Frame(Comms_CommsMsg msg)
         {
             byte[] frame = new byte[4 + msg.RawData.Length];
             Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(msg.RawData.Length)), 0, frame, 0, 4);
             Buffer.BlockCopy(msg.RawData, 0, frame, 4, msg.RawData.Length);
+            return frame;
+        }
+
+        public void Write(Comms_CommsMsg msg)
+        {
+            byte[] frame = Frame(msg);
             lock (_sendLock)
             {
                 _stream.Write(frame, 0, frame.Length);

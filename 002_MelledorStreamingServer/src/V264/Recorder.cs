@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using Melledor.StreamingServer.CommsMessages;
+using Melledor.StreamingServer.Communication;
 using Melledor.StreamingServer.CommsMessages.Encoder;
 
 namespace Melledor.StreamingServer.V264
@@ -74,9 +75,8 @@ namespace Melledor.StreamingServer.V264
 
         private void Write(Comms_CommsMsg msg)
         {
-            byte[] length = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(msg.RawData.Length));
-            _file.Write(length, 0, length.Length);
-            _file.Write(msg.RawData, 0, msg.RawData.Length);
+            byte[] frame = FramedStream.Frame(msg);
+            _file.Write(frame, 0, frame.Length);
         }
 
         private void CloseFile()
