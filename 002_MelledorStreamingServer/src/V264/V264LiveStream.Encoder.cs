@@ -244,22 +244,22 @@ namespace Melledor.StreamingServer.V264
                 case VB20Type.SoftwareVersion:
                     Comms_SoftwareVersionVB20MsgV1 softwareVersionV1 = vb20Msg as Comms_SoftwareVersionVB20MsgV1;
                     _lastSoftwareVersionMsg = softwareVersionV1 != null ? new Comms_SoftwareVersionVB20MsgV2(Name, softwareVersionV1.SoftwareVersion, softwareVersionV1.ID) : vb20Msg as Comms_SoftwareVersionVB20MsgV2;
-                    SendStatusToPlayers(_lastSoftwareVersionMsg);
+                    Send(_lastSoftwareVersionMsg);
                     break;
                 case VB20Type.IPAddress:
                     Comms_IPAddressVB20MsgV1 ipAddressV1 = vb20Msg as Comms_IPAddressVB20MsgV1;
                     _lastIPAddressMsg = ipAddressV1 != null ? new Comms_IPAddressVB20MsgV2(Name, ipAddressV1.Address, ipAddressV1.ID) : vb20Msg as Comms_IPAddressVB20MsgV2;
-                    SendStatusToPlayers(_lastIPAddressMsg);
+                    Send(_lastIPAddressMsg);
                     break;
                 case VB20Type.ChannelStatus:
                     Comms_ChannelStatusVB20MsgV1 channelStatusV1 = vb20Msg as Comms_ChannelStatusVB20MsgV1;
                     _lastChannelStatusMsg = channelStatusV1 != null ? new Comms_ChannelStatusVB20MsgV2(Name, channelStatusV1.ChannelStatusList, channelStatusV1.ID) : vb20Msg as Comms_ChannelStatusVB20MsgV2;
-                    SendStatusToPlayers(_lastChannelStatusMsg);
+                    Send(_lastChannelStatusMsg);
                     break;
                 case VB20Type.PlaybackFile:
                     Comms_PlaybackFileVB20MsgV1 playbackFileV1 = vb20Msg as Comms_PlaybackFileVB20MsgV1;
                     _lastPlaybackFileMsg = playbackFileV1 != null ? new Comms_PlaybackFileVB20MsgV2(Name, playbackFileV1.Filename, playbackFileV1.ID) : vb20Msg as Comms_PlaybackFileVB20MsgV2;
-                    SendStatusToPlayers(_lastPlaybackFileMsg);
+                    Send(_lastPlaybackFileMsg);
                     break;
                 case VB20Type.TriggeredEvent:
                     Comms_TriggeredEventVB20MsgV1 triggeredEvent = vb20Msg as Comms_TriggeredEventVB20MsgV1;
@@ -305,16 +305,8 @@ namespace Melledor.StreamingServer.V264
             }
         }
 
-        private void SendStatusToPlayers(Comms_CommsMsg msg)
-        {
-            if (msg != null)
-            {
-                PlayerConnectionManager.Instance.SendMessageFromStream(this, msg, false, true, false);
-            }
-        }
-
         /// <summary>
-        /// Sends a message from this stream to its players.
+        /// Sends a message from this stream to its players; null sends nothing.
         /// </summary>
         private void Send(ICommsMessage msg)
         {

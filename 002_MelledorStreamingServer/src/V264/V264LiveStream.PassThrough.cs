@@ -145,10 +145,10 @@ namespace Melledor.StreamingServer.V264
                     else
                     {
                         SendCapsMessage(playerConnection, _lastCapabilitiesResponseMsg);
-                        SendToPlayer(playerConnection, _lastProfileOptionsMsg);
-                        SendToPlayer(playerConnection, _lastCycleInputOptionsMsg);
-                        SendToPlayer(playerConnection, _lastDataSaverPtMsg);
-                        SendToPlayer(playerConnection, _lastStreamTextPtMsg);
+                        playerConnection.TrySend(_lastProfileOptionsMsg);
+                        playerConnection.TrySend(_lastCycleInputOptionsMsg);
+                        playerConnection.TrySend(_lastDataSaverPtMsg);
+                        playerConnection.TrySend(_lastStreamTextPtMsg);
                     }
                     break;
 
@@ -185,8 +185,8 @@ namespace Melledor.StreamingServer.V264
                         }
                         else
                         {
-                            SendToPlayer(playerConnection, _lastSocketTunnelServicesMsgV2);
-                            SendToPlayer(playerConnection, _lastSocketTunnelServicesMsgV1);
+                            playerConnection.TrySend(_lastSocketTunnelServicesMsgV2);
+                            playerConnection.TrySend(_lastSocketTunnelServicesMsgV1);
                         }
                     }
                     break;
@@ -261,24 +261,6 @@ namespace Melledor.StreamingServer.V264
                 }
                 return new Comms_SocketBytesPtMsgV1(new List<byte>(s.GenerateDataForServerV1()));
             });
-        }
-
-        /// <summary>
-        /// Sends a cached message to one player; a null message or a closed connection sends
-        /// nothing.
-        /// </summary>
-        private void SendToPlayer(PlayerConnection playerConnection, Comms_CommsMsg msg)
-        {
-            if (msg != null)
-            {
-                try
-                {
-                    playerConnection.SendToClient(msg);
-                }
-                catch
-                {
-                }
-            }
         }
     }
 }
