@@ -48,7 +48,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
                 writer.Write(Encoding.ASCII.GetBytes(endDateTime.ToString("ddMMyyyyHHmmss")));
             }
             // The camera byte is optional and goes last. If the range is left out but the camera
-            // is given, the reader will try to parse the camera byte as a date.
+            // is given, the reader takes the single remaining byte as the camera.
             if (Camera.HasValue)
             {
                 writer.Write(Camera.Value);
@@ -67,9 +67,9 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
 
             DataFileType = (DataFileType)reader.ReadByte();
 
-            // Any bytes left after the type are taken to be the two 14-byte dates before a camera
-            // byte is looked for.
-            if (reader.BaseStream.Position != reader.BaseStream.Length)
+            // If at least 28 bytes are left after the type, they start with the two 14-byte dates
+            // before a camera byte is looked for.
+            if (reader.BaseStream.Length - reader.BaseStream.Position >= 28)
             {
                 StartDateTime = DateTime.ParseExact(Encoding.ASCII.GetString(reader.ReadBytes(14)), "ddMMyyyyHHmmss", null);
                 EndDateTime = DateTime.ParseExact(Encoding.ASCII.GetString(reader.ReadBytes(14)), "ddMMyyyyHHmmss", null);
