@@ -32,9 +32,9 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             w.Write((byte)50);
             w.Write((byte)9);    // comms_DataFileListingResVB20MsgV2 (melledor)
             w.Write((byte)MESSAGE_VERSION);
-            // The id is written in host byte order, not through HostToNetworkOrder as the other
+            // The id is written in network byte order, through HostToNetworkOrder as the other
             // builders do.
-            w.Write(messageId);
+            w.Write((UInt16)IPAddress.HostToNetworkOrder((Int16)messageId));
             // A null or empty name is sent as length zero.
             if (string.IsNullOrEmpty(streamName))
             {
