@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 
 namespace Melledor.StreamingServer.CommsMessages.VB20
 {
@@ -23,9 +24,8 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             bw.Write((Byte)50);		        // VideoBlock message
             bw.Write((Byte)14);		        // RestoreDefaultConfig message - Command ID
             bw.Write((Byte)1);		        // Message version
-            // This writes the ID with BinaryWriter's own byte order, with no HostToNetworkOrder
-            // call.
-            bw.Write(id);
+            // This writes the ID in network byte order.
+            bw.Write((UInt16)IPAddress.HostToNetworkOrder((Int16)id));
             RawData = ms.ToArray();
         }
 
