@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -28,7 +29,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             var br = new BinaryReader(new MemoryStream(RawData, 5, RawData.Length - 5));
             var streamLength = IPAddress.NetworkToHostOrder(br.ReadInt32());
             // A length of zero or less yields an empty name.
-            StreamName = streamLength > 0 ? Encoding.ASCII.GetString(br.ReadBytes(streamLength)) : string.Empty;
+            StreamName = streamLength > 0 ? Encoding.ASCII.GetString(br.ReadBytes((int)Math.Min(streamLength, br.BaseStream.Length - br.BaseStream.Position))) : string.Empty;
         }
         public override string ToString()
         {
