@@ -684,7 +684,7 @@ namespace Melledor.StreamingServer
             return (Stream)Globals.MyLockToReturnObject(mConfigLock, "mConfigLock", () =>
                                 {
                                     User user = GetUser(userGuid);
-                                    return GetStreamFromGuid(user.DynamicStream);
+                                    return user == null ? null : GetStreamFromGuid(user.DynamicStream);
 
                                 }
                                 );
