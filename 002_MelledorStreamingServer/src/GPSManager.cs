@@ -93,8 +93,24 @@ namespace Melledor.StreamingServer
                 return;
 
             // The UdpClient is connected to one host and port, so every BeginSend without an
-            // endpoint goes there. A resolve failure throws on this background thread.
-            using (UdpClient client = threadcontext.UdpClient = new UdpClient(threadcontext.Host, threadcontext.Port))
+            // endpoint goes there. A resolve failure is traced and the context is released.
+            UdpClient udp;
+            try
+            {
+                udp = new UdpClient(threadcontext.Host, threadcontext.Port);
+            }
+            catch (Exception e)
+            {
+                Program.Trace(System.Diagnostics.TraceLevel.Warning, "Failed to create GPS forward socket: 0x{0:X}", e.HResult);
+                Globals.MyLock(this._threadcontextLock, "_threadcontextLock", () =>
+                {
+                    if (this._threadcontext == threadcontext)
+                        this._threadcontext = null;
+                });
+                threadcontext.Dispose();
+                return;
+            }
+            using (UdpClient client = threadcontext.UdpClient = udp)
             {
                 messages = new List<Comms_GPSStatusVB20MsgV2>();
                 tmpMessage = null;
