@@ -237,7 +237,7 @@ namespace Melledor.StreamingServer
         }
 
         /// <summary>
-        /// Stops at most one matching connection per bucket, because of the break. Bucket removal
+        /// Stops every matching connection in each bucket. Bucket removal
         /// happens later, through the SocketDisconnected path.
         /// </summary>
         public void DisconnectUser(string userGuid)
@@ -252,7 +252,6 @@ namespace Melledor.StreamingServer
                         if (playerConnection.User != null && playerConnection.User.Guid == userGuid)
                         {
                             playerConnection.Stop();
-                            break;
                         }
                     }
                 }
@@ -414,14 +413,13 @@ namespace Melledor.StreamingServer
                             }
                             _lastTriggeredMessages[stream.Guid].Add(new StoredTriggeredEvent(now, MsgV1));
 
-                            // Keeps the first 3600 entries and drops the newest beyond that. For
-                            // example, with 3601 entries, the event just added at index 3600 is
-                            // removed.
+                            // Keeps the newest 3600 entries and drops the oldest beyond that. For
+                            // example, with 3601 entries, the entry at index 0 is removed.
                             foreach (String guid in _lastTriggeredMessages.Keys)
                             {
                                 if (_lastTriggeredMessages[guid].Count > MAXIMUM_STORED_LIVE_EVENTS)
                                 {
-                                    _lastTriggeredMessages[guid].RemoveRange(MAXIMUM_STORED_LIVE_EVENTS, _lastTriggeredMessages[guid].Count - MAXIMUM_STORED_LIVE_EVENTS);
+                                    _lastTriggeredMessages[guid].RemoveRange(0, _lastTriggeredMessages[guid].Count - MAXIMUM_STORED_LIVE_EVENTS);
                                 }
                             }
 
