@@ -211,9 +211,9 @@ namespace Melledor.StreamingServer
         {
             var topSettingsElement = CreateServerSettingArrayNode(settingName);
 
-            // SelectNodes returns a snapshot list, so removing children while iterating it does
-            // not skip entries.
-            foreach (XmlNode stringValueNode in topSettingsElement.SelectNodes("string"))
+            // SelectNodes returns a lazily evaluated list, so it is copied first to keep removing
+            // children while iterating from skipping entries.
+            foreach (XmlNode stringValueNode in topSettingsElement.SelectNodes("string").Cast<XmlNode>().ToList())
             {
                 topSettingsElement.RemoveChild(stringValueNode);
             }
