@@ -149,8 +149,15 @@ namespace Melledor.StreamingServer
 
             protected virtual int CompareAscending(object xValue, object yValue)
             {
-                // A null xValue throws here. A null yValue is passed to CompareTo, and for
-                // built-in types a null sorts first.
+                // A null value sorts before any non-null value, and two nulls compare equal.
+                if (xValue == null)
+                {
+                    return yValue == null ? 0 : -1;
+                }
+                if (yValue == null)
+                {
+                    return 1;
+                }
                 if (!(xValue is IComparable))
                 {
                     if (!xValue.Equals(yValue))
@@ -182,16 +189,16 @@ namespace Melledor.StreamingServer
             }
 
             /// <summary>
-            /// Null property values throw on ToString before reaching Compare(string, string).
+            /// Null property values reach Compare(string, string) as null.
             /// </summary>
             protected override int CompareAscending(object xValue, object yValue)
             {
-                return Compare(xValue.ToString(), yValue.ToString());
+                return Compare(xValue?.ToString(), yValue?.ToString());
             }
 
             protected override int CompareDescending(object xValue, object yValue)
             {
-                return Compare(xValue.ToString(), yValue.ToString()) * -1;
+                return Compare(xValue?.ToString(), yValue?.ToString()) * -1;
             }
 
             /// <summary>
