@@ -164,16 +164,27 @@ namespace Melledor.StreamingServer.Udp
                 return;
             }
 
+            EndPoint endPoint = new IPEndPoint(this.GetIPAddressAny(this.MulticastEndPoint.AddressFamily), 0);
             try
             {
-                EndPoint endPoint = new IPEndPoint(this.GetIPAddressAny(this.MulticastEndPoint.AddressFamily), 0);
                 // The receive is re-armed only after the handler returns, so a slow handler delays
-                // the next datagram on this socket. Any exception stops receiving on this socket
-                // for good.
+                // the next datagram on this socket. Receiving continues after an exception unless
+                // the socket was closed.
                 var dataLength = socketState.Socket.EndReceiveFrom(result, ref endPoint);
                 Program.Trace(TraceLevel.Info, "<- {0,-21} {1}", endPoint, Encoding.ASCII.GetString(socketState.ReceiveBuffer, 0, dataLength));
                 this.OnMessageReceived( socketState, endPoint, dataLength );
+            }
+            catch( ObjectDisposedException )
+            {
+                // Socket was closed - the re-arm below ends the same way
+            }
+            catch( Exception exception )
+            {
+                Program.Trace(TraceLevel.Warning, "MulticastListener::OnEndReceiveFrom: 0x{0:X}", exception.HResult);
+            }
 
+            try
+            {
                 socketState.Socket.BeginReceiveFrom(socketState.ReceiveBuffer, 0, socketState.ReceiveBuffer.Length, SocketFlags.None, ref endPoint, this.OnEndReceiveFrom, socketState);
             }
             catch( ObjectDisposedException )
