@@ -182,9 +182,15 @@ namespace Melledor.StreamingServer.Udp
                 {
                     this.DataReceived(this, new DataEventArgs(udpState.IPEndPoint, buffer));
                 }
-                // Any exception, including one thrown by a DataReceived handler, is swallowed and
-                // receiving stops on that socket. The socket stays stopped until the next Stop and
-                // Start.
+            }
+            catch (Exception)
+            {
+
+            }
+            // Any exception, including one thrown by a DataReceived handler, is swallowed and
+            // the next receive is started; it fails harmlessly once the socket has been closed.
+            try
+            {
                 udpState.UdpClient.BeginReceive(this.OnReceive, udpState);
             }
             catch (Exception)
