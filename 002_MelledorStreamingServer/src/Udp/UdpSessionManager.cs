@@ -173,7 +173,7 @@ namespace Melledor.StreamingServer.Udp
 			SessionId = (ushort)BitConverter.ToInt16(data, 0);
 			ChannelId = (byte)(data[2] & 7);
 			EndMark = (data[2] & 0x80) != 0;// 1000 0000
-			StartMark = (data[2] & 0x64) != 0;// 0110 0100
+			StartMark = (data[2] & 0x40) != 0;// 0100 0000
 			SequenceNo = data[3];
 			Timestamp = (ushort)BitConverter.ToInt16(data, 4);
 
