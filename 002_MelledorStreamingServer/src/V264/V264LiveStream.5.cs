@@ -644,8 +644,8 @@ namespace Melledor.StreamingServer.V264
                     }
 
                     // The field holds a file name, a key ID and a key identity separated by
-                    // commas. With no comma, only letters, digits, '.' and '_' are kept in the
-                    // name, and the key fields are cleared. For example, "a,b" gives file "a", ID
+                    // commas. Only letters, digits, '.' and '_' are kept in the name, and with
+                    // no comma the key fields are cleared. For example, "a,b" gives file "a", ID
                     // "b" and an empty identity.
                     string[] keyIDsplit = m1.PublicKeyFileName.Split(new char[] { ',' });
 
@@ -657,7 +657,7 @@ namespace Melledor.StreamingServer.V264
                     }
                     else
                     {
-                        this.PublicKeyFileName = keyIDsplit[0];
+                        this.PublicKeyFileName = System.Text.RegularExpressions.Regex.Replace(keyIDsplit[0], "[^0-9a-zA-Z\\._]", string.Empty);
                         this.EncryptionKeyID = keyIDsplit.Length > 1 ? keyIDsplit[1] : string.Empty;
                         this.EncryptionKeyIdentity = keyIDsplit.Length > 2 ? keyIDsplit[2] : string.Empty;
                     }
