@@ -667,6 +667,11 @@ namespace Melledor.StreamingServer.V264
                             (((uint)msg.Data[msbPosition + 1]) << 16) +
                             (((uint)msg.Data[msbPosition + 2]) << 8) +
                             (((uint)msg.Data[msbPosition + 3]) << 0);
+                        if (transportLength > msg.Data.Length - msbPosition - 4)
+                        {
+                            // Nothing left end of data!
+                            break;
+                        }
                         msbPosition += 4 + transportLength;
                         // Only an exact landing on the end of the data counts as the 32-bit MSB
                         // format. The first message that does so fixes mPacketDataMsgFormat until
