@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -756,7 +757,8 @@ namespace StreamingServerConfig
         private void SetServerSettingArrayValues(string settingName, string[] values)
         {
             XmlNode arrayNode = CreateServerSettingArrayNode(settingName);
-            foreach (XmlNode childNode in arrayNode.SelectNodes("string"))
+            // SelectNodes returns a lazily evaluated list, so it is copied before children are removed.
+            foreach (XmlNode childNode in arrayNode.SelectNodes("string").Cast<XmlNode>().ToList())
             {
                 arrayNode.RemoveChild(childNode);
             }
