@@ -31,7 +31,8 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             Int32 streamNameLen = IPAddress.NetworkToHostOrder(r.ReadInt32());
             StreamName = streamNameLen > 0 ? Encoding.ASCII.GetString(r.ReadBytes(streamNameLen)) : string.Empty;
             DataFileType = (DataFileType)r.ReadByte();
-            if (r.BaseStream.Position != r.BaseStream.Length)
+            // The two dates are there only when at least 28 bytes are left; a lone byte is the camera.
+            if (r.BaseStream.Length - r.BaseStream.Position >= 28)
             {
                 // Both dates are 14 ASCII characters as ddMMyyyyHHmmss, e.g. "31122023235959". A
                 // malformed date makes ParseExact throw.
