@@ -159,6 +159,10 @@ namespace StreamingServer.Tests
                 encoder.Send(request.Take(6).ToArray(), new byte[32], new byte[] { 1, 2, 3 });
                 byte[] answer = player.Next(50, (byte)VB20Type.DataFileListing);
                 Assert.Equal(new byte[] { 1, 2, 3 }, answer.Skip(answer.Length - 3));
+
+                // A full listing of camera 3 with no date range reaches the encoder.
+                player.Send(50, (byte)VB20Type.DataFileFullListing, 2, 0, 8, _name, (byte)DataFileType.Video, 3);
+                Assert.Equal(new byte[] { (byte)DataFileType.Video, 3 }, encoder.Next(50, (byte)VB20Type.DataFileFullListing, 1).Skip(5));
             }
         }
 

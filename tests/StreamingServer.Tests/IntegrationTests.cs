@@ -142,6 +142,14 @@ namespace StreamingServer.Tests
         [Fact]
         public void GpsSentenceGoesToUdpGps2TcpAndSentinel()
         {
+            // A forward host that cannot be resolved leaves the server running, and a later start forwards.
+            GPSManager.Instance.Stop();
+            Settings.Default["GPSForwardHost"] = "nosuchhost.invalid";
+            GPSManager.Instance.Start();
+            Thread.Sleep(500);
+            Settings.Default["GPSForwardHost"] = "127.0.0.1";
+            GPSManager.Instance.Start();
+
             using (TcpClient encoder = ConnectEncoder())
             using (TcpClient gpsClient = ConnectTo(_gps2tcpPort, () => typeof(V264LiveStream).GetField("_gps2tcpManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_stream)))
             {
