@@ -667,6 +667,8 @@ namespace Melledor.StreamingServer.V264
                             (((uint)msg.Data[msbPosition + 1]) << 16) +
                             (((uint)msg.Data[msbPosition + 2]) << 8) +
                             (((uint)msg.Data[msbPosition + 3]) << 0);
+                        // A length past the end of the data is checked before it is added, so the
+                        // unsigned sum cannot wrap round.
                         if (transportLength > msg.Data.Length - msbPosition - 4)
                         {
                             // Nothing left end of data!
@@ -680,11 +682,6 @@ namespace Melledor.StreamingServer.V264
                         {
                             this.mPacketDataMsgFormat = PacketDataMsgFormat.MSB32Bit;
                             convertedMsg = msg; //if we matched, send the original message on to the rolling data buffer
-                            break;
-                        }
-                        else if (msbPosition > msg.Data.Length)
-                        {
-                            // Nothing left end of data!
                             break;
                         }
                     }
