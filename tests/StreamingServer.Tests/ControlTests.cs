@@ -167,6 +167,52 @@ namespace StreamingServer.Tests
         }
 
         [Fact]
+        public void FileDownloadAnswerAndCancelsReachOnlyTheirOwnRequest()
+        {
+            using (Peer encoder = Encoder())
+            using (Peer first = Player(User(true)))
+            using (Peer second = Player(User(true)))
+            {
+                // Both players ask under their own id 7; the encoder is given the server's id for each.
+                first.Send(50, (byte)VB20Type.DataFile, 1, 0, 7, (byte)DataFileType.Video, Encoding.ASCII.GetBytes("a.v264"));
+                byte[] firstId = encoder.Next(50, (byte)VB20Type.DataFile, 1).Skip(3).Take(2).ToArray();
+                second.Send(50, (byte)VB20Type.DataFile, 1, 0, 7, (byte)DataFileType.Video, Encoding.ASCII.GetBytes("b.v264"));
+                byte[] secondId = encoder.Next(50, (byte)VB20Type.DataFile, 1).Skip(3).Take(2).ToArray();
+
+                // The second player's cancel (V2, rebuilt as V1) names its own download to the encoder.
+                second.Send(50, (byte)VB20Type.CancelDownload, 2, 0, 7, _name);
+                Assert.Equal(secondId, encoder.Next(50, (byte)VB20Type.CancelDownload).Skip(3));
+
+                // The answer reaches the first player under its id and ends that request, so its later cancel goes nowhere.
+                encoder.Send(50, (byte)VB20Type.DataFile, 1, firstId, 1, new byte[32], new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 0, 7 }, first.Next(50, (byte)VB20Type.DataFile).Skip(3).Take(2));
+                first.Send(50, (byte)VB20Type.CancelDownload, 1, 0, 7);
+                Thread.Sleep(300);
+                second.Send(50, (byte)VB20Type.CancelDownload, 1, 0, 7);
+                Assert.Equal(secondId, encoder.Next(50, (byte)VB20Type.CancelDownload).Skip(3));
+            }
+        }
+
+        [Theory]
+        [InlineData(VB20Type.FreezeBuffer, 1)]   // value 0: the answer is tracked
+        [InlineData(VB20Type.RawImage, 14)]      // frame, x1, y1, x2, y2, width, height
+        public void AnswerToAV1RequestReachesThePlayerAndFreesItsId(VB20Type type, int length)
+        {
+            using (Peer encoder = Encoder())
+            using (Peer player = Player(User(true)))
+            {
+                player.Send(50, (byte)type, 1, 0, 7, new byte[length]);
+                byte[] request = encoder.Next(50, (byte)type, 1);
+                encoder.Send(request.Take(5).ToArray(), new byte[16]);
+                Assert.Equal(new byte[] { 0, 7 }, player.Next(50, (byte)type).Skip(3).Take(2));
+
+                // The answered request is gone, so the next one is given the same lowest free id.
+                player.Send(50, (byte)type, 1, 0, 8, new byte[length]);
+                Assert.Equal(request.Skip(3).Take(2), encoder.Next(50, (byte)type, 1).Skip(3).Take(2));
+            }
+        }
+
+        [Fact]
         public void AlarmOutputStatusReachesAllowedPlayersAndIsReplayedToLateJoiners()
         {
             using (Peer encoder = Encoder())

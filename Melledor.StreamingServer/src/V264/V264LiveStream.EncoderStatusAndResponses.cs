@@ -337,6 +337,9 @@ namespace Melledor.StreamingServer.V264
 				Globals.MyLock(_dataFileRequests, "_dataFileRequests", () =>
 				{
 					ClientVB20Request dataFileRequest;
+					// The encoder's ID is the request's key. A reply passed on to a V1 player gets
+					// the player's ID written over it, so the key is kept here first.
+					ushort encoderRequestId = vb20Msg.ID;
 					if (_dataFileRequests.TryGetValue(vb20Msg.ID, out dataFileRequest))
 					{
 						if (dataFileRequest != null)
@@ -369,7 +372,7 @@ namespace Melledor.StreamingServer.V264
 											break;
 									}
 
-									_dataFileRequests.Remove(vb20Msg.ID);
+									_dataFileRequests.Remove(encoderRequestId);
 									break;
 
 								//  Encoder sent V2
@@ -416,7 +419,7 @@ namespace Melledor.StreamingServer.V264
 									//  Send the last packet to the player - in this case remove dataFileRequest
 									if (msgFromEncoderV2.PacketNumber >= (msgFromEncoderV2.PacketCount - 1))
 									{
-										_dataFileRequests.Remove(vb20Msg.ID);
+										_dataFileRequests.Remove(encoderRequestId);
 									}
 
 									break;
@@ -448,7 +451,7 @@ namespace Melledor.StreamingServer.V264
 										// The cancel uses the encoder's request ID, not the
 										// player's, because that is the ID the encoder knows the
 										// download by.
-										var msgCancel = new Comms_CancelDownloadVB20MsgV1(vb20Msg.ID);
+										var msgCancel = new Comms_CancelDownloadVB20MsgV1(encoderRequestId);
 										mEncoder.SendMessage((Comms_VB20Msg)msgCancel);
 									}
 									catch (Exception)
@@ -456,7 +459,7 @@ namespace Melledor.StreamingServer.V264
 									}
 									try
 									{
-										_dataFileRequests.Remove(vb20Msg.ID);
+										_dataFileRequests.Remove(encoderRequestId);
 									}
 									catch
 									{
@@ -481,6 +484,8 @@ namespace Melledor.StreamingServer.V264
 				Globals.MyLock(_rawImageRequests, "_rawImageRequests", () =>
 				{
 					ClientVB20Request rawImageRequest;
+					// The encoder's ID is the key; a reply passed on to a V1 player gets the player's ID.
+					ushort encoderRequestId = vb20Msg.ID;
 					if (_rawImageRequests.TryGetValue(vb20Msg.ID, out rawImageRequest))
 					{
 						if (rawImageRequest != null)
@@ -521,7 +526,7 @@ namespace Melledor.StreamingServer.V264
 						}
 						// A raw image request gets a single reply, so it is removed whether or not
 						// the send succeeded.
-						_rawImageRequests.Remove(vb20Msg.ID);
+						_rawImageRequests.Remove(encoderRequestId);
 					}
 				});
 			}
@@ -534,6 +539,8 @@ namespace Melledor.StreamingServer.V264
 				Globals.MyLock(_freezeBufferRequests, "_freezeBufferRequests", () =>
 				{
 					ClientVB20Request freezeBufferRequest;
+					// The encoder's ID is the key; a reply passed on to a V1 player gets the player's ID.
+					ushort encoderRequestId = vb20Msg.ID;
 					if (_freezeBufferRequests.TryGetValue(vb20Msg.ID, out freezeBufferRequest))
 					{
 						if (freezeBufferRequest != null)
@@ -570,7 +577,7 @@ namespace Melledor.StreamingServer.V264
 						}
 						// A freeze buffer request gets a single reply, so it is removed whether or
 						// not the send succeeded.
-						_freezeBufferRequests.Remove(vb20Msg.ID);
+						_freezeBufferRequests.Remove(encoderRequestId);
 					}
 				});
 			}

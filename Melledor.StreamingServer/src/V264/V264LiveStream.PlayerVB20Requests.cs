@@ -565,8 +565,9 @@ namespace Melledor.StreamingServer.V264
 						{
 							// The cancel carries the client's ID, but the encoder knows the
 							// download by the local ID given out in ProcessDataFileRequest. The
-							// message's ID is overwritten in place with that local key.
-							if (this._dataFileRequests[i].RequestMsg.ID == vb20Msg.ID)
+							// message's ID is overwritten in place with the local key of this
+							// client's own request, as another client may use the same ID.
+							if (this._dataFileRequests[i].PlayerConnection == playerConnection && this._dataFileRequests[i].RequestMsg.ID == vb20Msg.ID)
 							{
 								vb20Msg.ID = i;
 								found = true;

@@ -1,6 +1,7 @@
 namespace Melledor.StreamingServer.CommsMessages.VB20
 {
     using System.IO;
+    using System.Net;
 
     /// <summary>
     /// The body is empty, so the message is just the 5-byte header.
@@ -22,9 +23,7 @@ namespace Melledor.StreamingServer.CommsMessages.VB20
             writer.Write((byte)0x32);
             writer.Write((byte)VB20Type.CancelDownload);
             writer.Write(MESSAGE_VERSION);
-            // This ID is written in host byte order, unlike the V2 builders, which convert it to
-            // network order first.
-            writer.Write(id);
+            writer.Write((ushort)IPAddress.HostToNetworkOrder((short)id));
             RawData = stream.ToArray();
         }
     }
