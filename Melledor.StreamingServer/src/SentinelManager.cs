@@ -379,8 +379,8 @@ namespace Melledor.StreamingServer
                             builder.Host = threadcontext.Host;
                             builder.Port = threadcontext.Port;
 
-                            // A new channel is created for each event, and OnSent clears it after
-                            // completion.
+                            // A new channel is created for each event, and OnSent closes and
+                            // clears it after completion.
                             threadcontext.IEventProcessor = channelFactory.CreateChannel(new EndpointAddress(builder.Uri));
                             threadcontext.IEventProcessor.BeginSendEvent(evt, OnSent, threadcontext);
 
@@ -813,8 +813,10 @@ namespace Melledor.StreamingServer
                 {
                     try
                     {
-                        // Clearing the channel here pairs each BeginSendEvent with exactly one
-                        // channel.
+                        // Closing and clearing the channel here pairs each BeginSendEvent with
+                        // exactly one channel. (Under Mono, Abort would dispose the factory's
+                        // inner channel factory, and the next CreateChannel would fail.)
+                        ((ICommunicationObject)threadcontext.IEventProcessor).Close();
                         threadcontext.IEventProcessor = null;
                     }
                     catch { }

@@ -185,6 +185,10 @@ namespace StreamingServer.Tests
                 var alarm = SentinelPeer.Next();
                 Assert.Equal("LOCALHOST-" + _name.ToUpper(), alarm.EntityDetails.EntityID);
                 Assert.Equal(3, alarm.Events[0].AlarmSystem.Zone.ZoneID);
+
+                // Each event has its own channel, closed once sent: the next event goes out too.
+                Send(encoder, new Comms_AlarmEventVB20MsgV2(_name, "14-12-2026_10-00-01 ALARM 4", 3).RawData);
+                Assert.Equal(4, SentinelPeer.Next().Events[0].AlarmSystem.Zone.ZoneID);
             }
         }
 
