@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Melledor.StreamingServer;
 using Melledor.StreamingServer.Comms.Common.VB20;
+using Melledor.StreamingServer.CommsMessages.VB20;
 
 namespace StreamingServerConfig
 {
@@ -620,7 +622,7 @@ namespace StreamingServerConfig
             {
                 byte[] data = Convert.FromBase64String(base64);
                 MemoryStream stream = new MemoryStream();
-                BinaryFormatter formatter = new BinaryFormatter();
+                BinaryFormatter formatter = new BinaryFormatter { Binder = new StreamEventListBinder() };
                 stream.Write(data, 0, data.Length);
                 stream.Seek(0, SeekOrigin.Begin);
                 list = (BindingList<StreamEvent>) formatter.Deserialize(stream);
@@ -629,6 +631,25 @@ namespace StreamingServerConfig
             {
             }
             return list;
+        }
+
+        /// <summary>
+        /// Lets the formatter make only the types of a stream event list, so that a StreamEvents value
+        /// edited in the configuration file can make no other object.
+        /// </summary>
+        private class StreamEventListBinder : SerializationBinder
+        {
+            private static readonly Type[] _allowed = { typeof(BindingList<StreamEvent>), typeof(List<StreamEvent>), typeof(StreamEvent), typeof(TriggeredEventTypes) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(string.Format("{0}, {1}", typeName, assemblyName));
+                if (!_allowed.Contains(type))
+                {
+                    throw new SerializationException("Not a stream event list type: " + typeName);
+                }
+                return type;
+            }
         }
 
         /// <summary>
