@@ -72,8 +72,8 @@ namespace Melledor.StreamingServer
         }
 
         /// <summary>
-        /// Sorts the backing list in place and raises no ListChanged event, so bound controls
-        /// refresh only when the caller resets bindings.
+        /// Sorts the backing list in place and raises a ListChanged Reset, so bound controls show
+        /// the new order.
         /// </summary>
         protected override void ApplySortCore(PropertyDescriptor property, ListSortDirection direction)
         {
@@ -100,6 +100,7 @@ namespace Melledor.StreamingServer
             _sortProperty = property;
             _sortDirection = direction;
             _isSorted = true;
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         protected override bool IsSortedCore

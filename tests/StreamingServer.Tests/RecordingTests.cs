@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -76,6 +77,14 @@ namespace StreamingServer.Tests
             Assert.True(loaded.Load());
             Assert.Equal(new object[] { "/srv/video", 5, 7, true, 3, "host", true }, new object[] { loaded.VideoStoragePath, loaded.VideoDurationInMinutes, loaded.MinimumFreeDiskSpaceMB, loaded.OverwriteOldestRecordings, loaded.RecordingRetentionPeriod, loaded.ExternalHostName, loaded.AutoAddEncoder });
             Assert.True(ClientLicences.Load().IsValidLicence("ABCD"));
+
+            // A grid's column sort orders the list and tells the grid to show it again.
+            ClientLicences licences = new ClientLicences { new ClientLicence { Value = "B" }, new ClientLicence { Value = "A" } };
+            List<ListChangedType> changes = new List<ListChangedType>();
+            licences.ListChanged += (sender, e) => changes.Add(e.ListChangedType);
+            ((IBindingList)licences).ApplySort(TypeDescriptor.GetProperties(typeof(ClientLicence))["Value"], ListSortDirection.Ascending);
+            Assert.Equal(new[] { "A", "B" }, licences.Select(l => l.Value));
+            Assert.Equal(ListChangedType.Reset, Assert.Single(changes));
 
             File.Delete(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "LocalSettings.ls"));
             File.Delete(ClientLicences.GetFilePath());
