@@ -340,7 +340,7 @@ namespace Melledor.StreamingServer.V264
 					// The encoder's ID is the request's key. A reply passed on to a V1 player gets
 					// the player's ID written over it, so the key is kept here first.
 					ushort encoderRequestId = vb20Msg.ID;
-					if (_dataFileRequests.TryGetValue(vb20Msg.ID, out dataFileRequest))
+					if (_dataFileRequests.TryGetValue(encoderRequestId, out dataFileRequest))
 					{
 						if (dataFileRequest != null)
 						{
@@ -427,7 +427,7 @@ namespace Melledor.StreamingServer.V264
 								// An encoder version that is not handled here ends the request,
 								// and nothing is sent to the player.
 								default:
-									_dataFileRequests.Remove(vb20Msg.ID);
+									_dataFileRequests.Remove(encoderRequestId);
 									break;
 							}
 
@@ -470,7 +470,7 @@ namespace Melledor.StreamingServer.V264
 						else
 						{
 							// A null entry under this ID can never be answered, so it is dropped.
-							_dataFileRequests.Remove(vb20Msg.ID);
+							_dataFileRequests.Remove(encoderRequestId);
 						}
 					}
 				});
@@ -486,7 +486,7 @@ namespace Melledor.StreamingServer.V264
 					ClientVB20Request rawImageRequest;
 					// The encoder's ID is the key; a reply passed on to a V1 player gets the player's ID.
 					ushort encoderRequestId = vb20Msg.ID;
-					if (_rawImageRequests.TryGetValue(vb20Msg.ID, out rawImageRequest))
+					if (_rawImageRequests.TryGetValue(encoderRequestId, out rawImageRequest))
 					{
 						if (rawImageRequest != null)
 						{
@@ -541,7 +541,7 @@ namespace Melledor.StreamingServer.V264
 					ClientVB20Request freezeBufferRequest;
 					// The encoder's ID is the key; a reply passed on to a V1 player gets the player's ID.
 					ushort encoderRequestId = vb20Msg.ID;
-					if (_freezeBufferRequests.TryGetValue(vb20Msg.ID, out freezeBufferRequest))
+					if (_freezeBufferRequests.TryGetValue(encoderRequestId, out freezeBufferRequest))
 					{
 						if (freezeBufferRequest != null)
 						{
